@@ -1,0 +1,401 @@
+using Hi.Common;
+using Hi.Common.Messages;
+using Hi.NcParsers;
+using System;
+using System.Collections.Generic;
+using Hi.Geom;
+using Localization;
+
+namespace Hi.Numerical;
+/// <summary>
+/// Per-line compensated points for one cutter radius compensation block. ResolveRadiusCompensation
+/// fills them for the lines between the start and end lines.
+/// </summary>
+public class RadiusCompensationBuf
+{
+	/// <summary>
+	/// Below this in-plane length a move counts as zero, so moves only along the dropped axis get
+	/// no offset of their own.
+	/// </summary>
+	private const double PerpendicularEpsilon = 1e-9;
+
+	/// <summary>
+	/// 工具軌跡設計誤差を除去するための補正座標。
+	/// 径補正用バッファがNull出ないということは、その座標が径補正除去運動が計算されたということを意味する。
+	/// 具体的には、コーナでない点、円弧の開始点ではない点、終点である。
+	/// </summary>
+	public vec3d_t CompensatedPosOnProgramCoordinate { get; set; }
+	/// <summary>
+	/// 過渡的な座標を表す。円弧と円弧の間で生じる過渡的な座標。
+	/// 円弧と直線の間には過渡的な座標は生じないので、Nullになる。
+	/// </summary>
+	public vec3d_t? TransientBeginProgramPos { get; set; }
+	/// <summary>
+	/// Machine-coordinate form of TransientBeginProgramPos, always set together with it.
+	/// </summary>
+	public dvec3d_t TransientBeginMc { get; set; }
+	public vec3d_t? TransientEndProgramPos { get; set; }
+	public dvec3d_t TransientEndMc { get; set; }
+	public vec3d_t? CenterProgramPos { get; set; }
+
+	public RadiusCompensationBuf()
+	{
+
+	}
+
+	public override string ToString()
+	{
+		return $"補完座標{CompensatedPosOnProgramCoordinate},開始過渡{TransientBeginProgramPos}、終了過渡{TransientEndProgramPos},中心{CenterProgramPos}";
+	}
+
+	/// <summary>
+	/// A first node in the list has no previous line, so it counts as following a line with
+	/// compensation off.
+	/// </summary>
+	private static bool IsRadiusCompensationStart(LinkedListNode<HardNcLine> hardNcDataNodePointer)
+	{
+		var prevNode = hardNcDataNodePointer.Previous;
+		var prevCompensated = prevNode is not null && NcFlagUtil.IsRadiusCompensationEnabled(prevNode.Value.NcFlagBitArray);
+		return !prevCompensated && NcFlagUtil.IsRadiusCompensationEnabled(hardNcDataNodePointer.Value.NcFlagBitArray);
+	}
+	private static bool IsRadiusCompensationEnd(LinkedListNode<HardNcLine> hardNcDataNodePointer)
+	{
+		var prevNode = hardNcDataNodePointer.Previous;
+		var prevCompensated = prevNode is not null && NcFlagUtil.IsRadiusCompensationEnabled(prevNode.Value.NcFlagBitArray);
+		return prevCompensated && !NcFlagUtil.IsRadiusCompensationEnabled(hardNcDataNodePointer.Value.NcFlagBitArray);
+	}
+
+	/// <summary>
+	/// Index of the axis ignored when measuring in-plane motion: the dominant axis of the plane
+	/// normal, or 2 in polar mode.
+	/// </summary>
+	private static int GetMaxDof(HardNcLine line)
+	{
+		if (line.CoordinateInterpolationMode != CoordinateInterpolationMode.Polar)
+		{
+			return line.ProgramOrthogonalPlaneNormal.MaxAbsDir;
+		}
+		else
+		{
+			//Polarの場合はZを採る。
+			return 2;
+		}
+	}
+
+	/// <summary>
+	/// Returns a copy, so the input vector is left unchanged.
+	/// </summary>
+	private static vec3d_t RemoveDof(vec3d_t vec, int dof)
+	{
+		var res = new vec3d_t(vec);
+		res[dof] = 0.0;
+		return res;
+	}
+
+	/// <summary>
+	/// Null in gives null out, so a missing direction passes through to the ?? fallbacks.
+	/// </summary>
+	private static vec3d_t? Cross(int n, vec3d_t? v)
+	{
+		if (v is null) return null;
+		return new vec3d_t(n, 1d, 0d, 0d).GetCross(v.Value);
+	}
+
+	/// <summary>
+	/// Non-arc lines read Previous, so this must not be called on a list's first node.
+	/// </summary>
+	private static bool EnableRadComp(LinkedListNode<HardNcLine> hardNcDataNode, HardNcEnv env)
+	{
+		var curr = hardNcDataNode.Value;
+		if (!curr.HasSyntaxMotion(env)) return false;
+		if (NcFlagUtil.IsOnArcCommand(curr.NcFlagBitArray)) return true;
+		var prevProgramPos = hardNcDataNode.Previous.Value.ProgramPos;
+		return RemoveDof(curr.ProgramPos - prevProgramPos, GetMaxDof(curr)).Length > PerpendicularEpsilon;
+	}
+
+	/// <summary>
+	/// Returns the unit in-plane direction of this line. For an arc it is the tangent at
+	/// CompensatedPosOnProgramCoordinate, and for a line it is the chord from currPos. Lines
+	/// without compensation, or with zero in-plane length, return the preceding direction
+	/// unchanged.
+	/// </summary>
+	private static vec3d_t? CalcTransientTrajectory(vec3d_t currPosOnProgramCoordinate, vec3d_t? precedingSegmentTransientTrajectory, LinkedListNode<HardNcLine> hardNcDataNode, HardNcEnv env)
+	{
+		if (!EnableRadComp(hardNcDataNode, env)) return precedingSegmentTransientTrajectory;
+
+		var curr = hardNcDataNode.Value;
+
+		vec3d_t? mixedTrjAftrCp;
+		if (curr.NcFlagBitArray[(int)NcGroup01.g02CWARC] || curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC])
+		{
+			//次の動作がArcだった場合は自身の終点からの中心位置を求める
+			//適切な径補正後終点座標を推測するために、ひとまずcurrPosを起点に中心を求める。前のセグ終点を起点にしても、変わらない。
+			var centerOrCenterOnBeginPlane = curr.ArcNcArg.GetCenterOrCenterOnBeginPlane(currPosOnProgramCoordinate, curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate, curr.ProgramOrthogonalPlaneNormal, curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC]);
+
+			//平面法線
+			var programOrthogonalPlaneNormal = curr.ProgramOrthogonalPlaneNormal;
+
+			//平面法線ベクトル ×（始点→終点ベクトル）で「終点法線ベクトル」を求める
+			var z = centerOrCenterOnBeginPlane - curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate;
+			//plane normal has a direction, so left and right hand well be decided by rotation direction.
+			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC] ? 1 : -1));
+
+			// G03 crosses with the normal and G02 with its negation, so the tangent follows the
+			// rotation direction.
+			mixedTrjAftrCp = z.GetNormalized();
+		}
+		else
+		{
+			var v = RemoveDof(curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate - currPosOnProgramCoordinate, GetMaxDof(curr));
+			if (v.Length <= PerpendicularEpsilon) return precedingSegmentTransientTrajectory;
+
+			//過渡動作考慮の終点＝次区間径補正位置に対して垂直ベクトル
+			mixedTrjAftrCp = v.GetNormalized();
+		}
+		return mixedTrjAftrCp;
+	}
+	/// <summary>
+	/// Same as CalcTransientTrajectory, but measured at beginPos. A null buffer makes a line
+	/// zero-length, so it falls back to the preceding direction.
+	/// </summary>
+	private static vec3d_t? CalcNextTransientTrajectory(vec3d_t beginPosOnProgramCoordinate, vec3d_t? precedingSegmentTransientTrajectory, LinkedListNode<HardNcLine> hardNcDataNode, HardNcEnv env)
+	{
+		if (!EnableRadComp(hardNcDataNode, env)) return precedingSegmentTransientTrajectory;
+		var curr = hardNcDataNode.Value;
+		var compensatedPos = curr.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? beginPosOnProgramCoordinate;
+
+		vec3d_t? mixedTrjAftrCp;
+		if (curr.NcFlagBitArray[(int)NcGroup01.g02CWARC] || curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC])
+		{
+			//次の動作がArcだった場合は自身の終点からの中心位置を求める
+			var centerOrCenterOnBeginPlane = curr.ArcNcArg.GetCenterOrCenterOnBeginPlane(beginPosOnProgramCoordinate, compensatedPos, curr.ProgramOrthogonalPlaneNormal, curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC]);
+
+			//平面法線
+			var programOrthogonalPlaneNormal = curr.ProgramOrthogonalPlaneNormal;
+
+			var z = centerOrCenterOnBeginPlane - beginPosOnProgramCoordinate;
+			//plane normal has a direction, so left and right hand well be decided by rotation direction.
+			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC] ? 1 : -1));
+
+			mixedTrjAftrCp = z.GetNormalized();
+		}
+		else
+		{
+			var v = RemoveDof(compensatedPos - beginPosOnProgramCoordinate, GetMaxDof(curr));
+			if (v.Length <= PerpendicularEpsilon) return precedingSegmentTransientTrajectory;
+
+			//過渡動作考慮の終点＝次区間径補正位置に対して垂直ベクトル
+			mixedTrjAftrCp = v.GetNormalized();
+		}
+		return mixedTrjAftrCp;
+	}
+	/// <summary>
+	/// Returns end when no compensated line lies before it, and end itself is never tested.
+	/// </summary>
+	private static LinkedListNode<HardNcLine> NextTransientTrajectorNode(LinkedListNode<HardNcLine> src, LinkedListNode<HardNcLine> end, HardNcEnv env)
+	{
+		var n = src.Next;
+		while (n != end && !EnableRadComp(n, env)) n = n.Next;
+		return n;
+	}
+	/// <summary>
+	/// Carries the previous line's in-plane offset onto a line without in-plane motion. With an XY
+	/// plane, previous (10,0,5) compensated to (10,2,5) gives an offset of (0,2,0), so this line's
+	/// (10,0,0) becomes (10,2,0).
+	/// </summary>
+	private static void CalcBufCenter(LinkedListNode<HardNcLine> lineNodeMayBeRadCompensatedProgramPos, HardNcEnv env, NcNoteCache ncLineCache, IProgress<IMessage>? mixedProgress)
+	{
+		var lineNodeMayBeRadCompensatedPrev = lineNodeMayBeRadCompensatedProgramPos.Previous.Value;
+		var currPosOnProgramCoordinate = lineNodeMayBeRadCompensatedPrev.ProgramPos;
+		var prevCompensatedPos = lineNodeMayBeRadCompensatedPrev.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? currPosOnProgramCoordinate;
+		var compensatedPosOnProgramCoordinate = lineNodeMayBeRadCompensatedProgramPos.Value.ProgramPos + RemoveDof(prevCompensatedPos - currPosOnProgramCoordinate, GetMaxDof(lineNodeMayBeRadCompensatedProgramPos.Value));
+		lineNodeMayBeRadCompensatedProgramPos.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = compensatedPosOnProgramCoordinate;
+
+		lineNodeMayBeRadCompensatedProgramPos.Value.McXyzabc = lineNodeMayBeRadCompensatedProgramPos.Value.GetMcByProgramPos(compensatedPosOnProgramCoordinate, env, ncLineCache, mixedProgress, out var _);
+	}
+
+	/// <summary>
+	/// Only emits warnings and never changes positions. It is skipped without a message sink or in
+	/// polar mode, and arcs need CenterProgramPos set first.
+	/// </summary>
+	private static void OptimalModeValidateConnectionMove(LinkedListNode<HardNcLine> node, vec3d_t currProgramPos, vec3d_t entryProgramPos, vec3d_t exitProgramPos, double radius, int numDir, IProgress<IMessage>? messageContainer)
+	{
+		if (messageContainer is null) return;
+		var curr = node.Value;
+		if (curr.CoordinateInterpolationMode == CoordinateInterpolationMode.Polar) return;
+
+		var absRadius = Math.Abs(radius);
+		var maxDof = GetMaxDof(curr);
+		bool ok;
+		string msg;
+		Dictionary<string, object?> data;
+
+		if (NcFlagUtil.IsOnArcCommand(curr.NcFlagBitArray))
+		{
+			var prevCurremnt = entryProgramPos;
+			var currCurrent = exitProgramPos;
+			var center = curr.RadiusCompensationBuf.CenterProgramPos ?? throw new InvalidOperationException(StringTable.DecodedString249());
+			ok = RadiusCompInterference.TryDescribeArc(prevCurremnt, currCurrent, center, maxDof, absRadius, numDir, out msg, out data);
+		}
+		else
+		{
+			var prevCompensatedPos = node.Previous?.Value.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? currProgramPos;
+			ok = RadiusCompInterference.TryDescribeLinear(entryProgramPos - currProgramPos, exitProgramPos - prevCompensatedPos, maxDof, absRadius, numDir, out msg, out data);
+		}
+
+		if (ok)
+		{
+			data["programLineNumber"] = curr.IndexedFileLine?.LineIndex ?? -1;
+			data["programLine"] = curr.IndexedFileLine?.Line;
+			MessageUtil.ValidationWarning(messageContainer, "radcomp_overcut_warning", msg, data);
+		}
+	}
+
+	/// <summary>
+	/// Does work only on the first line with compensation off after compensated lines, and returns
+	/// false for any other line. It walks back to the start line, then forward, setting each
+	/// compensated endpoint and its machine coordinates.
+	/// </summary>
+	public static bool ResolveRadiusCompensation(LinkedListNode<HardNcLine> srcNode, HardNcEnv ncEnv, NcNoteCache ncLineCache, IProgress<IMessage>? mixedProgress)
+	{
+		if (!IsRadiusCompensationEnd(srcNode)) return false;
+
+		var forShortEndStrict = srcNode;
+
+		var forShortBeginStrict = srcNode.Previous;
+		while (forShortBeginStrict is not null && !IsRadiusCompensationStart(forShortBeginStrict)) forShortBeginStrict = forShortBeginStrict.Previous;
+		// The radius multiplies the offset directions directly, so its sign picks the side. The
+		// overcut check uses its absolute value.
+		var radius = forShortBeginStrict.Value.GetCompensationRadius(ncEnv.CncBrand, ncEnv.MillingToolOffsetTable, mixedProgress);
+
+		var prevC = forShortBeginStrict.Value.Group07_D;
+		vec3d_t? z;
+		// z holds the last placed direction. Null means no segment is placed yet, so the next
+		// compensated line is treated as the block's first.
+		z = null;
+		var currNode = forShortBeginStrict;
+		while (currNode != forShortEndStrict)
+		{
+			vec3d_t prevProgramPos = currNode.Previous.Value.ProgramPos;
+			vec3d_t currProgramPos = currNode.Value.ProgramPos;
+			// Lines without in-plane motion only inherit the offset, and only once a segment has
+			// been placed.
+			if (!EnableRadComp(currNode, ncEnv)) //0
+			{
+				//径補正対象座標が存在しない場合、前座標即ち前コーナ位置を一つ前の本当のコーナ位置（始点終点の内部の場合は補正位置）で上書きし、この位置から前座標の補正後座標を再計算する。
+				if (z is not null) CalcBufCenter(currNode, ncEnv, ncLineCache, mixedProgress);
+
+				currNode = currNode.Next;
+			}
+			else//径補正対象座標
+			{
+				var nextTranNode = NextTransientTrajectorNode(currNode, forShortEndStrict, ncEnv);
+
+				if (NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray))
+				{
+					// The center must be set before OptimalModeValidateConnectionMove, which
+					// throws without it.
+					currNode.Value.RadiusCompensationBuf!.CenterProgramPos = currNode.Value.ArcNcArg.GetCenterOrCenterOnBeginPlane(prevProgramPos, currNode.Value.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? prevProgramPos, currNode.Value.ProgramOrthogonalPlaneNormal, currNode.Value.NcFlagBitArray[(int)NcGroup01.g03CCWARC]);
+				}
+
+				var isCurrentSegmentLast = z is null;
+				// xd is this line's direction and prevTrjOn6 the next compensated line's; crossing
+				// each with the axis gives its offset normal.
+				var maxDof = GetMaxDof(currNode.Value);
+				//径補正設計偏移は、前座標のための偏移と次座標のための偏移を分けて作成する。
+				//区間が変わるごとに垂線ベクトルzは変化する。
+				var xd = CalcTransientTrajectory(prevProgramPos, z, currNode, ncEnv);
+				z = xd;
+				var prevTrjOn7 = Cross(maxDof, xd);
+
+				var prevTrjOn6 = CalcNextTransientTrajectory(currProgramPos, z, nextTranNode, ncEnv);
+				z = prevTrjOn6;
+				var currTrjOn6 = Cross(maxDof, prevTrjOn6);
+
+
+				//allocate and set optiml mode buffer
+				if (isCurrentSegmentLast)
+				{
+					//start
+					var currCurrent = currNode.Value.ProgramPos;
+					// The first line prefers the next line's normal so the entry point lies on
+					// that segment's offset. With no direction at all, the block stays in its
+					// start state.
+					var s = currTrjOn6 ?? prevTrjOn7;
+					if (s is null)
+					{
+						z = null;
+						currNode = currNode.Next;
+						continue;
+					}
+					currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = currCurrent + s.Value * radius;
+					currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(currNode.Value.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate, ncEnv, ncLineCache, mixedProgress, out var _);
+				}
+				else
+				{
+					if (xd is null || prevTrjOn6 is null || prevTrjOn7 is null || currTrjOn6 is null) throw new InvalidOperationException($"計算した次区間開始偏移と前区間終了偏移がない{currNode.Value.IndexedFileLine}{StringTable.DecodedString178()}");
+
+					// Non-parallel directions put the corner at the intersection of both offset
+					// paths, while parallel ones just offset along the current normal.
+					if (xd.Value.GetCross(prevTrjOn6.Value).LengthSquare > 1e-6)
+					{
+						var currCProgramPos7 = currProgramPos + prevTrjOn7.Value * radius;
+						var currTrjOcrs6Bgn = currProgramPos + currTrjOn6.Value * radius;
+						// The intersection uses a ray forward from this line's offset end and a
+						// ray backward from the next line's offset start.
+						var mixedTcnclAsSegPt = GeomUtil.GetRayIntersection(currCProgramPos7, xd.Value, currTrjOcrs6Bgn, -prevTrjOn6.Value);
+
+						OptimalModeValidateConnectionMove(currNode, prevProgramPos, currProgramPos, NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray) ? currCProgramPos7 : mixedTcnclAsSegPt, radius, prevC, mixedProgress);
+
+						if (NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray))
+						{
+							var p = currCProgramPos7;
+							// An arc's offset end is kept apart because the corner point may lie
+							// beyond it.
+							currNode.Value.RadiusCompensationBuf!.TransientEndProgramPos = p;
+							currNode.Value.RadiusCompensationBuf!.TransientEndMc = currNode.Value.GetMcByProgramPos(p, ncEnv, ncLineCache, mixedProgress, out var _);
+						}
+
+						var pos = mixedTcnclAsSegPt;
+						currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = pos;
+						currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(pos, ncEnv, ncLineCache, mixedProgress, out var _);
+
+						// A following compensated arc starts from its own offset start, not from
+						// the corner.
+						if (NcFlagUtil.IsOnArcCommand(nextTranNode.Value.NcFlagBitArray) && NcFlagUtil.IsRadiusCompensationEnabled(nextTranNode.Value.NcFlagBitArray))
+						{
+							var pos1 = currTrjOcrs6Bgn;
+							nextTranNode.Value.RadiusCompensationBuf!.TransientBeginProgramPos = pos1;
+							nextTranNode.Value.RadiusCompensationBuf!.TransientBeginMc = nextTranNode.Value.GetMcByProgramPos(pos1, ncEnv, ncLineCache, mixedProgress, out var _);
+						}
+					}
+					else
+					{
+						var currTcnclAsSegProgramPos = currProgramPos + prevTrjOn7.Value * radius;
+
+						OptimalModeValidateConnectionMove(currNode, prevProgramPos, currProgramPos, currTcnclAsSegProgramPos, radius, prevC, mixedProgress);
+
+						currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = currTcnclAsSegProgramPos;
+						currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(currTcnclAsSegProgramPos, ncEnv, ncLineCache, mixedProgress, out var _);
+					}
+				}
+				currNode = currNode.Next;
+			}
+		}
+		// The end line first copies the last compensated machine position, then is re-resolved
+		// from the XYZ words parsed from its own text.
+		CalcEndPosition(forShortEndStrict, ncEnv, ncLineCache, mixedProgress);
+
+		return true;
+	}
+
+
+	private static void CalcEndPosition(LinkedListNode<HardNcLine> end, HardNcEnv env, NcNoteCache ncLineCache, IProgress<IMessage>? mixedProgress)
+	{
+		end.Value.McXyzabc = new(end.Previous.Value.McXyzabc);
+		end.Value.UpdateProgramXyzFromMc(env, ncLineCache, mixedProgress);
+		var g = HardNcUtil.GrabComment(end.Value.IndexedFileLine.Line, env.CncBrand, out var _);
+		var xyz = HardNcUtil.GrabDoubleXYZ(ref g, env.EnableIntegerShrinkOnPositionCommand);
+		(end.Value.McXyz, end.Value.ProgramXyz) = end.Value.ResolveProgramAndMc(env, xyz, end.Value.McAbc_rad, ncLineCache, mixedProgress);
+	}
+}
