@@ -7,7 +7,7 @@ namespace Hi.Numerical
     /// 支持单行注释
     /// ;ooo or //ooo or %ooo or 全角“ooo”
     /// </summary>
-    public class NcComment
+    public class HardNcComment
     {
         string content;
         CommentMark commentSignEnum;
@@ -47,7 +47,7 @@ namespace Hi.Numerical
         /// <summary>
         /// 构造函数
         /// </summary>
-        public NcComment(string content, CommentMark commentSignEnum)
+        public HardNcComment(string content, CommentMark commentSignEnum)
         {
             this.Content = content;
             this.CommentMark = commentSignEnum;

@@ -379,6 +379,18 @@ public enum NcFlag
     [NcLifeCycle(NcLifeCycleMode.OneShot)]
     [NcName("M140")]
     HeidenhainM140InitiativeF = 91,
+    [NcLifeCycle(NcLifeCycleMode.Undefined)]
+    Undefined = 92,
+    [NcLifeCycle(NcLifeCycleMode.OneShot)]
+    RotateCoordinates = 93,
+    [NcLifeCycle(NcLifeCycleMode.OneShot)]
+    CoordinateRotationCancel = 94,
+    [NcLifeCycle(NcLifeCycleMode.OneShot)]
+    HeidenhainMacro = 95,
+    [NcLifeCycle(NcLifeCycleMode.OneShot)]
+    Cycle32 = 96,
+    [NcLifeCycle(NcLifeCycleMode.OneShot)]
+    Cycle33 = 97,
 }
 
 /// <summary>

@@ -357,7 +357,7 @@ public static class NcFlagUtil {
 	#endregion
 
 	public static bool IsToolNormalTiltable(this BitArray ncFlagBitArray) {
-		return ncFlagBitArray[(int)NcFlag.G68p2] || ncFlagBitArray[(int)NcFlag.HeidenhainPlaneSpatial] || ncFlagBitArray[(int)NcFlag.Cycle800];
+		return ncFlagBitArray[(int)NcFlag.G68p2] || ncFlagBitArray[(int)NcFlag.HeidenhainPlaneSpatial] || ncFlagBitArray[(int)NcFlag.SiemensCycle800];
 	}
 
 
@@ -386,7 +386,7 @@ public static class NcFlagUtil {
 			isG68p2Successed = tmpG68p2.GetTransformation(coordinateConverterForG68p2, out var mat);
 			return mat;
 		}
-		else if (ncFlagBitArray[(int)NcFlag.Cycle800]) {
+		else if (ncFlagBitArray[(int)NcFlag.SiemensCycle800]) {
 			isG68p2Successed = null;
 			return (ncArgGroup16 as NcArgCycle800)?.GetTableToFeatureMat4d() ?? mat4d_t.Idt;
 		}

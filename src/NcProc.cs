@@ -289,7 +289,7 @@ namespace Hi.Numerical
             // there are no extra turns.
             if (arcNcArg.R is not double.NaN)
             {
-                indexSidework = arcNcArg.L == -1 ? 0 : arcNcArg.L - 1;
+                indexSidework = arcNcArg.RepeatCount == -1 ? 0 : arcNcArg.RepeatCount - 1;
             }
             else
             {
@@ -301,17 +301,17 @@ namespace Hi.Numerical
                 if (qp is not 0 && qp is not double.NaN)
                 {
                     indexSidework = (int)Math.Floor((progEndPos.At(indexOfOrthogonalPlane) - progBeginPos.At(indexOfOrthogonalPlane)) / qp);
-                    if (arcNcArg.L != -1 && indexSidework != arcNcArg.L - 1)
+                    if (arcNcArg.RepeatCount != -1 && indexSidework != arcNcArg.RepeatCount - 1)
                     {
                         mixedProgress?.ValidationWarningFmt(nameof(ProgLocalizationSettings.Ins.LletAssignmentMayBeIncorrect),
-                            FormattableStringFactory.Create(StringTable.DecodedString233(), arcNcArg.L, indexSidework));
+                            FormattableStringFactory.Create(StringTable.DecodedString233(), arcNcArg.RepeatCount, indexSidework));
                     }
                 }
                 else
                 {
                     // With no pitch and no L, an arc whose begin and end coincide in the plane
                     // (within 1e-6) is taken as one full circle; otherwise it gets no extra turn.
-                    indexSidework = arcNcArg.L == -1 ? (pBeg.GetVec2dByPlaneDir(indexOfOrthogonalPlane).Equals(pEnd.GetVec2dByPlaneDir(indexOfOrthogonalPlane), 1e-6) ? 1 : 0) : arcNcArg.L - 1;
+                    indexSidework = arcNcArg.RepeatCount == -1 ? (pBeg.GetVec2dByPlaneDir(indexOfOrthogonalPlane).Equals(pEnd.GetVec2dByPlaneDir(indexOfOrthogonalPlane), 1e-6) ? 1 : 0) : arcNcArg.RepeatCount - 1;
                 }
             }
 
@@ -367,7 +367,7 @@ namespace Hi.Numerical
         {
             var cur = ncLineNode.Value;
             var pre = ncLineNode.Previous?.Value ?? ncEnv.RefNcLineOnInit;
-            return GetActs(ncEnv, new(pre, cur), mixedProgress);
+            return GetActs(ncEnv, new SeqPair<HardNcLine>(pre, cur), mixedProgress);
         }
         public static IEnumerable<IAct> GetActs(HardNcEnv ncEnv, SeqPair<HardNcLine> ncLineSeq, IProgress<IMessage>? mixedProgress)
         {
@@ -389,15 +389,14 @@ namespace Hi.Numerical
 
             // 本行计算上若是转数和方向均没有变化，则不生成Act
             var isSpindleSpeedChanged = (IsModalFlagChanged<NcGroupSpindleRotation>(preNcLine, curNcLine) || preNcLine?.SpindleSpeed_radds != curNcLine.SpindleSpeed_radds);
-            // Direction is emitted before speed. M03/M04 as a group means clockwise unless the
-            // speed is zero.
+            // Direction is emitted before speed. A stopped spindle is Stop whatever the speed.
             if (isSpindleSpeedChanged == true)
             {
                 var r = NcFlagUtil.GetModalNcFlag<NcGroupSpindleRotation>(curNcLine.NcFlagBitArray) switch
                 {
-                    NcGroupSpindleRotation.M03M04 => curNcLine.SpindleSpeed_radds != 0d ? SpindleDirection.CW : SpindleDirection.Stop,
-                    NcGroupSpindleRotation.M03 => SpindleDirection.CW,
-                    NcGroupSpindleRotation.M04 => SpindleDirection.CCW,
+                    NcGroupSpindleRotation.SpindleStop => SpindleDirection.Stop,
+                    NcGroupSpindleRotation.SpindleCw => SpindleDirection.CW,
+                    NcGroupSpindleRotation.SpindleCcw => SpindleDirection.CCW,
                     _ => throw new InternalException(),
                 };
                 yield return new ActSpindleDirection(r);
@@ -583,7 +582,7 @@ namespace Hi.Numerical
         {
             double moveSpeed = ncEnv.RapidFeedrate_mmds;
             yield return new ActRapid(moveSpeed);
-            if (ncEnv.ConfigurationTable[nameof(ProgLocalizationSettings.Ins.G83SlowlyStartSw)] == 0)
+            if (ncEnv.ConfigurationTable.GetValueOrDefault("Straight_estimatePolicy") == 0)
             {
                 yield return DerivativeAct(preLine.McXyzabc, curLine.McXyzabc, ncEnv, moveSpeed, enableShortestRotary);
                 yield break;
@@ -678,7 +677,7 @@ namespace Hi.Numerical
         /// </summary>
         private static IEnumerable<IAct> GetActsByG81(HardNcLine preLine, HardNcLine curLine, HardNcEnv ncEnv, IProgress<IMessage>? mixedProgress)
         {
-            double dwell_s = curLine.Group09NcArg.P;
+            double dwell_s = curLine.Group09NcArg.DwellTime;
             bool enableShortestRotary = ncEnv.EnableShortestRotary;
             GetDrillCyclePoses(preLine, curLine, ncEnv, out _, out var initialPlaneMc, out _, out var rPlaneMc, out _, out var bottomMc, out var retractMc, mixedProgress);
 
@@ -710,8 +709,8 @@ namespace Hi.Numerical
             bool enableShortestRotary = ncEnv.EnableShortestRotary;
             GetDrillCyclePoses(preLine, curLine, ncEnv, out _, out var initialPlaneMc, out var rPlaneProg, out var rPlaneMc, out var bottomProg, out var bottomMc, out var retractMc, mixedProgress);
             double depth = rPlaneProg.Point.Z - bottomProg.Point.Z;
-            int peckCount = (int)Math.Floor(depth / curLine.Group09NcArg.Q);
-            bool hasRemainder = depth - peckCount * curLine.Group09NcArg.Q > 1e-7;
+            int peckCount = (int)Math.Floor(depth / curLine.Group09NcArg.PeckDepth);
+            bool hasRemainder = depth - peckCount * curLine.Group09NcArg.PeckDepth > 1e-7;
 
             double feedrate_mmds = ncEnv.RapidFeedrate_mmds;
             yield return new ActRapid(feedrate_mmds);
@@ -734,7 +733,7 @@ namespace Hi.Numerical
                     // Only Z changes in program coordinates. Example: Q 5 and clearance 5 make
                     // peck 2 start at R - 5 + 5 = R, and peck 3 start at R - 5.
                     var approachProg = new dvec3d_t(rPlaneProg);
-                    approachProg.Point.z += -curLine.Group09NcArg.Q * (n - 1) + retractClearance_mm;
+                    approachProg.Point.z += -curLine.Group09NcArg.PeckDepth * (n - 1) + retractClearance_mm;
                     peckBeginMc = curLine.ProgramToMcPose(ncEnv, approachProg, out bool? isApproachInRange, mixedProgress);
                     if (isApproachInRange == false)
                     {
@@ -751,7 +750,7 @@ namespace Hi.Numerical
                 }
 
                 var peckEndProg = new dvec3d_t(rPlaneProg);
-                peckEndProg.Point.z -= curLine.Group09NcArg.Q * n;
+                peckEndProg.Point.z -= curLine.Group09NcArg.PeckDepth * n;
                 var peckEndMc = curLine.ProgramToMcPose(ncEnv, peckEndProg, out bool? isPeckEndInRange, mixedProgress);
                 if (isPeckEndInRange == false)
                 {
@@ -798,9 +797,9 @@ namespace Hi.Numerical
             vec3d_t curXyz = curLine.ProgramXyz;
             initialPlaneProg = new dvec3d_t(new vec3d_t(curXyz.X, curXyz.Y, preXyz.Z), curLine.McAbc_rad);
             initialPlaneMc = curLine.ProgramToMcPose(ncEnv, initialPlaneProg, out bool? isInitialPlaneInRange, mixedProgress);
-            rPlaneProg = new dvec3d_t(new vec3d_t(curXyz.X, curXyz.Y, curLine.Group09NcArg.R), curLine.McAbc_rad);
+            rPlaneProg = new dvec3d_t(new vec3d_t(curXyz.X, curXyz.Y, curLine.Group09NcArg.RetractHeight), curLine.McAbc_rad);
             rPlaneMc = curLine.ProgramToMcPose(ncEnv, rPlaneProg, out bool? isRPlaneInRange, mixedProgress);
-            bottomProg = new dvec3d_t(new vec3d_t(curXyz.X, curXyz.Y, curLine.Group09NcArg.Z), curLine.McAbc_rad);
+            bottomProg = new dvec3d_t(new vec3d_t(curXyz.X, curXyz.Y, curLine.Group09NcArg.DrillDepth), curLine.McAbc_rad);
             bottomMc = curLine.ProgramToMcPose(ncEnv, bottomProg, out bool? isBottomInRange, mixedProgress);
 
             NcGroup09 cycle = NcFlagUtil.GetModalNcFlag<NcGroup09>(curLine.NcFlagBitArray);

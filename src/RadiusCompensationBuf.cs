@@ -126,11 +126,11 @@ public class RadiusCompensationBuf
 		var curr = hardNcDataNode.Value;
 
 		vec3d_t? mixedTrjAftrCp;
-		if (curr.NcFlagBitArray[(int)NcGroup01.g02CWARC] || curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC])
+		if (curr.NcFlagBitArray[(int)NcGroup01.G02] || curr.NcFlagBitArray[(int)NcGroup01.G03])
 		{
 			//次の動作がArcだった場合は自身の終点からの中心位置を求める
 			//適切な径補正後終点座標を推測するために、ひとまずcurrPosを起点に中心を求める。前のセグ終点を起点にしても、変わらない。
-			var centerOrCenterOnBeginPlane = curr.ArcNcArg.GetCenterOrCenterOnBeginPlane(currPosOnProgramCoordinate, curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate, curr.ProgramOrthogonalPlaneNormal, curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC]);
+			var centerOrCenterOnBeginPlane = curr.ArcNcArg.GetCenterOrCenterOnBeginPlane(currPosOnProgramCoordinate, curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate, curr.ProgramOrthogonalPlaneNormal, curr.NcFlagBitArray[(int)NcGroup01.G03]);
 
 			//平面法線
 			var programOrthogonalPlaneNormal = curr.ProgramOrthogonalPlaneNormal;
@@ -138,7 +138,7 @@ public class RadiusCompensationBuf
 			//平面法線ベクトル ×（始点→終点ベクトル）で「終点法線ベクトル」を求める
 			var z = centerOrCenterOnBeginPlane - curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate;
 			//plane normal has a direction, so left and right hand well be decided by rotation direction.
-			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC] ? 1 : -1));
+			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.G03] ? 1 : -1));
 
 			// G03 crosses with the normal and G02 with its negation, so the tangent follows the
 			// rotation direction.
@@ -165,17 +165,17 @@ public class RadiusCompensationBuf
 		var compensatedPos = curr.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? beginPosOnProgramCoordinate;
 
 		vec3d_t? mixedTrjAftrCp;
-		if (curr.NcFlagBitArray[(int)NcGroup01.g02CWARC] || curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC])
+		if (curr.NcFlagBitArray[(int)NcGroup01.G02] || curr.NcFlagBitArray[(int)NcGroup01.G03])
 		{
 			//次の動作がArcだった場合は自身の終点からの中心位置を求める
-			var centerOrCenterOnBeginPlane = curr.ArcNcArg.GetCenterOrCenterOnBeginPlane(beginPosOnProgramCoordinate, compensatedPos, curr.ProgramOrthogonalPlaneNormal, curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC]);
+			var centerOrCenterOnBeginPlane = curr.ArcNcArg.GetCenterOrCenterOnBeginPlane(beginPosOnProgramCoordinate, compensatedPos, curr.ProgramOrthogonalPlaneNormal, curr.NcFlagBitArray[(int)NcGroup01.G03]);
 
 			//平面法線
 			var programOrthogonalPlaneNormal = curr.ProgramOrthogonalPlaneNormal;
 
 			var z = centerOrCenterOnBeginPlane - beginPosOnProgramCoordinate;
 			//plane normal has a direction, so left and right hand well be decided by rotation direction.
-			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.g03CCWARC] ? 1 : -1));
+			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.G03] ? 1 : -1));
 
 			mixedTrjAftrCp = z.GetNormalized();
 		}
@@ -295,7 +295,7 @@ public class RadiusCompensationBuf
 				{
 					// The center must be set before OptimalModeValidateConnectionMove, which
 					// throws without it.
-					currNode.Value.RadiusCompensationBuf!.CenterProgramPos = currNode.Value.ArcNcArg.GetCenterOrCenterOnBeginPlane(prevProgramPos, currNode.Value.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? prevProgramPos, currNode.Value.ProgramOrthogonalPlaneNormal, currNode.Value.NcFlagBitArray[(int)NcGroup01.g03CCWARC]);
+					currNode.Value.RadiusCompensationBuf!.CenterProgramPos = currNode.Value.ArcNcArg.GetCenterOrCenterOnBeginPlane(prevProgramPos, currNode.Value.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? prevProgramPos, currNode.Value.ProgramOrthogonalPlaneNormal, currNode.Value.NcFlagBitArray[(int)NcGroup01.G03]);
 				}
 
 				var isCurrentSegmentLast = z is null;
