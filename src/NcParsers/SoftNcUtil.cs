@@ -14,7 +14,7 @@ public static class SoftNcUtil
 	/// </summary>
 	public static bool GrabFlag(ref string text, string tag)
 	{
-		var match = Regex.Match(text, @"(?<![\w.])" + Regex.Escape(tag) + @"(?![\w.])", RegexOptions.IgnoreCase);
+		var match = Regex.Match(text, @"(?<![\w.+-])" + Regex.Escape(tag) + @"(?![\w.+-])", RegexOptions.IgnoreCase);
 		if (!match.Success) return false;
 		text = text.Remove(match.Index, match.Length);
 		return true;
