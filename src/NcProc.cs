@@ -214,13 +214,13 @@ namespace Hi.Numerical
 
                 var jogTimeSpan = t - lastTime;
 
-                // Past its own finish time an axis holds its end value.
-                double ax = t <= durs[0] ? MathUtil.Interpolate(beginMcDvec.Point.X, endMcDvec.Point.X, t / durs[0]) : endMcDvec.Point.X;
-                double ay = t <= durs[1] ? MathUtil.Interpolate(beginMcDvec.Point.Y, endMcDvec.Point.Y, t / durs[1]) : endMcDvec.Point.Y;
-                double az = t <= durs[2] ? MathUtil.Interpolate(beginMcDvec.Point.Z, endMcDvec.Point.Z, t / durs[2]) : endMcDvec.Point.Z;
-                double aa = t <= durs[3] ? MathUtil.Interpolate(beginMcDvec.Normal.X, endMcDvec.Normal.X, t / durs[3]) : endMcDvec.Normal.X;
-                double ab = t <= durs[4] ? MathUtil.Interpolate(beginMcDvec.Normal.Y, endMcDvec.Normal.Y, t / durs[4]) : endMcDvec.Normal.Y;
-                double ac = t <= durs[5] ? MathUtil.Interpolate(beginMcDvec.Normal.Z, endMcDvec.Normal.Z, t / durs[5]) : endMcDvec.Normal.Z;
+                // From its own finish time on, an axis holds its end value.
+                double ax = t < durs[0] ? MathUtil.Interpolate(beginMcDvec.Point.X, endMcDvec.Point.X, t / durs[0]) : endMcDvec.Point.X;
+                double ay = t < durs[1] ? MathUtil.Interpolate(beginMcDvec.Point.Y, endMcDvec.Point.Y, t / durs[1]) : endMcDvec.Point.Y;
+                double az = t < durs[2] ? MathUtil.Interpolate(beginMcDvec.Point.Z, endMcDvec.Point.Z, t / durs[2]) : endMcDvec.Point.Z;
+                double aa = t < durs[3] ? MathUtil.Interpolate(beginMcDvec.Normal.X, endMcDvec.Normal.X, t / durs[3]) : endMcDvec.Normal.X;
+                double ab = t < durs[4] ? MathUtil.Interpolate(beginMcDvec.Normal.Y, endMcDvec.Normal.Y, t / durs[4]) : endMcDvec.Normal.Y;
+                double ac = t < durs[5] ? MathUtil.Interpolate(beginMcDvec.Normal.Z, endMcDvec.Normal.Z, t / durs[5]) : endMcDvec.Normal.Z;
                 var end = new dvec3d_t(ax, ay, az, aa, ab, ac);
                 var ar = new ActMcXyzabcLinearContour(new(beginMc, end), jogTimeSpan, ncEnv.XyzabcSolver);
                 yield return ar;
@@ -779,7 +779,7 @@ namespace Hi.Numerical
 
             feedrate_mmds = ncEnv.RapidFeedrate_mmds;
             yield return new ActRapid(feedrate_mmds);
-            yield return DerivativeAct(bottomMc.Point, retractMc.Point, feedrate_mmds);
+            yield return DerivativeAct(rPlaneMc.Point, retractMc.Point, feedrate_mmds);
         }
 
         /// <summary>
