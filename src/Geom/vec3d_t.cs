@@ -128,7 +128,6 @@ public struct vec3d_t : IEquatable<vec3d_t>
 	public static vec3d_t operator -(vec3d_t a, vec3d_t b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
 	public static vec3d_t operator -(vec3d_t a) => new(-a.x, -a.y, -a.z);
 	public static vec3d_t operator *(vec3d_t a, double s) => new(a.x * s, a.y * s, a.z * s);
-	public static vec3d_t operator *(double s, vec3d_t a) => a * s;
 	public static vec3d_t operator /(vec3d_t a, double s) => new(a.x / s, a.y / s, a.z / s);
 	public static bool operator ==(vec3d_t a, vec3d_t b) => a.Equals(b);
 	public static bool operator !=(vec3d_t a, vec3d_t b) => !a.Equals(b);
