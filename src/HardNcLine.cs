@@ -60,13 +60,15 @@ public class HardNcLine
 
 	/// <summary>
 	/// The power-on state: the machine at the environment's home with the rotary axes at 0, and
-	/// G00 G17 G21 G40 G49 G54 G64 G69 G80 G90 G94 G97 G98, spindle stopped, PLANE RESET.
+	/// G00 G17 G21 G40 G49 G54 G64 G69 G80 G90 G94 G97 G98, spindle stopped, and PLANE RESET on a
+	/// Heidenhain environment only.
 	/// </summary>
 	public HardNcLine(HardNcEnv env)
 	{
 		foreach (var flag in new[] { NcFlag.G00, NcFlag.G17, NcFlag.G21, NcFlag.G40, NcFlag.G49, NcFlag.G54Series, NcFlag.G64, NcFlag.G69,
-			NcFlag.G80, NcFlag.G90, NcFlag.G94, NcFlag.G97, NcFlag.G98, NcFlag.SpindleStop, NcFlag.HeidenhainPlaneReset })
+			NcFlag.G80, NcFlag.G90, NcFlag.G94, NcFlag.G97, NcFlag.G98, NcFlag.SpindleStop })
 			NcFlagBitArray[(int)flag] = true;
+		NcFlagBitArray[(int)NcFlag.HeidenhainPlaneReset] = env.CncBrand == CncBrand.Heidenhain;
 		McXyzabc = new dvec3d_t(env.HomeMc, vec3d_t.Zero);
 		UpdateProgramXyzFromMc(env, null, null);
 	}

@@ -13,7 +13,7 @@ namespace Hi.Numerical.Tests;
 public class FlagTests
 {
 	static readonly NcFlag[] PowerOn = { NcFlag.G00, NcFlag.G17, NcFlag.G21, NcFlag.G40, NcFlag.G49, NcFlag.G54Series, NcFlag.G64,
-		NcFlag.G69, NcFlag.G80, NcFlag.G90, NcFlag.G94, NcFlag.G97, NcFlag.G98, NcFlag.SpindleStop, NcFlag.HeidenhainPlaneReset };
+		NcFlag.G69, NcFlag.G80, NcFlag.G90, NcFlag.G94, NcFlag.G97, NcFlag.G98, NcFlag.SpindleStop };
 
 	[Fact]
 	public void ModalAssignSwitchesWithinItsGroup()

@@ -57,17 +57,19 @@ public class TiltTests
 	public void OtherPlanesAndTheirPrecedence()
 	{
 		var p = new vec3d_t(1, 0, 0);
-		var flags = new HardNcLine(TestEnv.Load()).NcFlagBitArray;
+		var frame = new NcArgSiemensFrame(new vec3d_t(0, 0, 5), new vec3d_t(0, Quarter, 0));
 
-		// Power-on: PLANE RESET and G69, identity.
+		// A Heidenhain power-on block carries PLANE RESET, which comes before a frame: identity.
+		var heidenhain = TestEnv.Load(CncBrand.Heidenhain);
+		heidenhain.XyzabcSolver = new XyzabcSolver(false, false, false, vec3d_t.Zero);
+		Near(p, new HardNcLine(heidenhain).NcFlagBitArray.GetTiltMat4d(frame, NcGroup02.G17, null, out _).TransformPoint(p));
+
+		// A Siemens power-on block has G69 alone: identity, and a frame, picked by its type,
+		// overrides it: translation, then rotation.
+		var flags = new HardNcLine(TestEnv.Load(CncBrand.Siemens)).NcFlagBitArray;
 		Near(p, flags.GetTiltMat4d(null, NcGroup02.G17, null, out var ok).TransformPoint(p));
 		Assert.Null(ok);
-
-		// A Siemens frame is picked by its type and overrides G69: translation, then rotation.
-		var frame = new NcArgSiemensFrame(new vec3d_t(1, 0, 0), new vec3d_t(0, 0, Quarter));
-		flags[(int)NcFlag.HeidenhainPlaneReset] = false;
-		Near(new vec3d_t(1, 1, 0), flags.GetTiltMat4d(frame, NcGroup02.G17, null, out _).TransformPoint(p));
-		Near(p, flags.GetTiltMat4d(null, NcGroup02.G17, null, out _).TransformPoint(p));
+		Near(new vec3d_t(0, 0, 4), flags.GetTiltMat4d(frame, NcGroup02.G17, null, out _).TransformPoint(p));
 
 		// PLANE SPATIAL gives its own matrix.
 		flags.ModalExclusiveAssign(NcFlag.HeidenhainPlaneSpatial);
