@@ -45,8 +45,12 @@ namespace Hi.Numerical
             // The default caption applies only when IsoCoordinateId is null.
             var s = IsoCoordinateId ?? Ctx.Cfg.IsoCoordinateIdDefaultCaption;
 
-            // Equipment maps the table entry to a position; with no equipment this is null.
+            // Equipment maps the table entry to a position; with no equipment nothing is drawn.
             var posIso = MillingEquipmentFunc?.Invoke()?.GetIsoCoordinatePosition(pos);
+            if (posIso == null)
+            {
+                return;
+            }
 
             bind.ModelMatStack.Push();
             bind.ModelMatStack.Trans(posIso);

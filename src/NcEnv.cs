@@ -414,13 +414,13 @@ public class NcEnv : IMakeXmlSource {
 
 		// Required element; the value is in mm/min and is stored as mm/s, so 20000 becomes about
 		// 333.3.
-		RapidFeedrate_mmdmin = double.Parse( src.Element( CTag.BRapidFeedrateMmdminNoInt32 ).Value );
+		RapidFeedrate_mmdmin = XmlConvert.ToDouble( src.Element( CTag.BRapidFeedrateMmdminNoInt32 ).Value );
 
 		if ( src.Element( CTag.BToolingTimeNoInt32 ) != null ) {
 			ToolingTime = XmlConvert.ToTimeSpan( src.Element( CTag.BToolingTimeNoInt32 ).Value );
 		}
 		else if ( src.Element( CTag.BToolingTimeSecNoInt32 ) != null ) {
-			ToolingTime = TimeSpan.FromSeconds( double.Parse( src.Element( CTag.BToolingTimeSecNoInt32 ).Value ) );
+			ToolingTime = TimeSpan.FromSeconds( XmlConvert.ToDouble( src.Element( CTag.BToolingTimeSecNoInt32 ).Value ) );
 		}
 
 		if ( src.Element( CTag.BConfigurationDigraphNoInt32 ) != null ) {

@@ -102,14 +102,14 @@ public class RadiusCompensationBuf
 	}
 
 	/// <summary>
-	/// Non-arc lines read Previous, so this must not be called on a list's first node.
+	/// A list's first non-arc line has no line before it, so it has no in-plane motion.
 	/// </summary>
 	private static bool EnableRadComp(LinkedListNode<HardNcLine> hardNcDataNode, HardNcEnv env)
 	{
 		var curr = hardNcDataNode.Value;
 		if (!curr.HasSyntaxMotion(env)) return false;
 		if (NcFlagUtil.IsOnArcCommand(curr.NcFlagBitArray)) return true;
-		var prevProgramPos = hardNcDataNode.Previous.Value.ProgramPos;
+		var prevProgramPos = hardNcDataNode.Previous?.Value.ProgramPos ?? curr.ProgramPos;
 		return RemoveDof(curr.ProgramPos - prevProgramPos, GetMaxDof(curr)).Length > PerpendicularEpsilon;
 	}
 
@@ -276,7 +276,7 @@ public class RadiusCompensationBuf
 		var currNode = forShortBeginStrict;
 		while (currNode != forShortEndStrict)
 		{
-			vec3d_t prevProgramPos = currNode.Previous.Value.ProgramPos;
+			vec3d_t prevProgramPos = currNode.Previous?.Value.ProgramPos ?? currNode.Value.ProgramPos;
 			vec3d_t currProgramPos = currNode.Value.ProgramPos;
 			// Lines without in-plane motion only inherit the offset, and only once a segment has
 			// been placed.

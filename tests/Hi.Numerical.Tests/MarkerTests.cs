@@ -66,7 +66,7 @@ public class MarkerTests
 	}
 
 	[Fact]
-	public void IsoMarkerSkipsUnknownEntryAndBoxesNothingWithoutEquipment()
+	public void IsoMarkerSkipsUnknownEntryAndDrawsNothingWithoutEquipment()
 	{
 		var env = TestEnv.Load();
 		var bind = new Bind();
@@ -81,7 +81,9 @@ public class MarkerTests
 
 		var noEquipment = new IsoCoordinateEntryDisplayee(() => env, () => null);
 		Assert.Null(noEquipment.GetAnchor());
+		noEquipment.Display(bind);
 		noEquipment.ExpandToBox3d(box);
+		Assert.Empty(bind.Drawn);
 		Assert.Null(box.Box);
 	}
 

@@ -76,6 +76,26 @@ public class RadiusCompensationTests
 	}
 
 	/// <summary>
+	/// The same rectangle with G41 on the program's first line, which has no line before it: that
+	/// line has no move to offset, so the next one starts the block.
+	/// </summary>
+	[Fact]
+	public void BlockMayStartOnTheFirstLine()
+	{
+		var env = Env();
+		var program = new LinkedList<HardNcLine>();
+		Add(program, env, "G41 D1 G01 X0 Y0", vec3d_t.Zero, NcFlag.G01, NcFlag.G41).Group07_D = 1;
+		var start = Add(program, env, "X30 Y0", new vec3d_t(30, 0, 0));
+		var corner = Add(program, env, "X30 Y20", new vec3d_t(30, 20, 0));
+		Add(program, env, "X0 Y20", new vec3d_t(0, 20, 0));
+		Add(program, env, "G40 X0 Y0", vec3d_t.Zero, NcFlag.G40);
+		Assert.True(Resolve(program, env, null));
+
+		Near(new vec3d_t(25, 0, 0), start.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate);
+		Near(new vec3d_t(25, 15, 0), corner.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate);
+	}
+
+	/// <summary>
 	/// X20 to X40, then G02 round (30,-10) down to (40,-20), then back to X0: both corners turn
 	/// right, so with the tool on the left they lie outside. The corner before the arc meets the
 	/// arc's start tangent at X40 + 5·tan 22.5°, and the arc runs on its own offset (radius
