@@ -659,7 +659,8 @@ namespace Hi.Numerical
             }
             if (NcFlagUtil.IsFlagActivated(curLine.NcFlagBitArray, NcFlag.G01) == true)
             {
-                yield return MakeActMcPolarLinearContour(preLine.McXyzabc, preLine.ProgramPos, curLine.ProgramPos, curLine, curLine.Feedrate_mmds, ncEnv, mixedProgress);
+                yield return MakeActMcPolarLinearContour(preLine.McXyzabc, preLine.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? preLine.ProgramPos,
+                    curLine.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? curLine.ProgramPos, curLine, curLine.Feedrate_mmds, ncEnv, mixedProgress);
                 yield break;
             }
             if (curLine.IsOnArcCommand == true)
@@ -701,7 +702,7 @@ namespace Hi.Numerical
 
         /// <summary>
         /// Peck drilling. The pecks number floor(depth / Q), and each one returns to R. A leftover
-        /// deeper than 1e-7 gets one final feed to the bottom. Example: a depth of 12 with Q 5
+        /// deeper than 1e-7 gets one final peck to the bottom. Example: a depth of 12 with Q 5
         /// gives 2 pecks plus a remaining 2.
         /// </summary>
         private static IEnumerable<IAct> GetActsByG83(HardNcLine preLine, HardNcLine curLine, HardNcEnv ncEnv, IProgress<IMessage>? mixedProgress)
@@ -768,9 +769,20 @@ namespace Hi.Numerical
 
             if (hasRemainder == true)
             {
+                // After a peck, the rest starts like a peck: at the clearance above the last depth.
+                var remainderBeginMc = rPlaneMc;
+                if (peckCount > 0)
+                {
+                    var approachProg = new dvec3d_t(rPlaneProg);
+                    approachProg.Point.z += -curLine.Group09NcArg.PeckDepth * peckCount + retractClearance_mm;
+                    remainderBeginMc = curLine.ProgramToMcPose(ncEnv, approachProg, out _, mixedProgress);
+                    feedrate_mmds = ncEnv.RapidFeedrate_mmds;
+                    yield return new ActRapid(feedrate_mmds);
+                    yield return DerivativeAct(rPlaneMc.Point, remainderBeginMc.Point, feedrate_mmds);
+                }
                 feedrate_mmds = curLine.Feedrate_mmds;
                 yield return new ActFeedrate(feedrate_mmds);
-                yield return DerivativeAct(rPlaneMc.Point, bottomMc.Point, feedrate_mmds);
+                yield return DerivativeAct(remainderBeginMc.Point, bottomMc.Point, feedrate_mmds);
 
                 feedrate_mmds = ncEnv.RapidFeedrate_mmds;
                 yield return new ActRapid(feedrate_mmds);

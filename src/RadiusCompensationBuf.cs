@@ -364,7 +364,8 @@ public class RadiusCompensationBuf
 						// the corner.
 						if (NcFlagUtil.IsOnArcCommand(nextTranNode.Value.NcFlagBitArray) && NcFlagUtil.IsRadiusCompensationEnabled(nextTranNode.Value.NcFlagBitArray))
 						{
-							var pos1 = currTrjOcrs6Bgn;
+							// Lines between have no in-plane motion, but may move Z.
+							var pos1 = nextTranNode.Previous.Value.ProgramPos + currTrjOn6.Value * radius;
 							nextTranNode.Value.RadiusCompensationBuf!.TransientBeginProgramPos = pos1;
 							nextTranNode.Value.RadiusCompensationBuf!.TransientBeginMc = nextTranNode.Value.GetMcByProgramPos(pos1, ncEnv, ncLineCache, mixedProgress, out var _);
 						}

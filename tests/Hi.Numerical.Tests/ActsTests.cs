@@ -221,8 +221,9 @@ public class ActsTests
 
 	/// <summary>
 	/// G83 from R 2 to Z-10 (depth 12) with Q 5: two pecks, each back to R, the second rapiding down
-	/// to the default 5 mm clearance above the first peck (R - 5 + 5 = R); then the rest of 2 mm;
-	/// then the retract to the initial plane (G98), which begins at R, where the tool is.
+	/// to the default 5 mm clearance above the first peck (R - 5 + 5 = R); then the rest of 2 mm,
+	/// rapiding down to 5 mm above the second peck and feeding 7 mm; then the retract to the
+	/// initial plane (G98), which begins at R, where the tool is.
 	/// </summary>
 	[Fact]
 	public void G83PecksTwiceThenFeedsTheRest()
@@ -239,10 +240,11 @@ public class ActsTests
 			"Rapid 100", "Rapid 100", "Xyzabc 0.1", "Xyz 0.48",
 			"F 5", "Xyz 1", "Rapid 100", "Xyz 0.05",
 			"Rapid 100", "Xyz 0", "F 5", "Xyz 2", "Rapid 100", "Xyz 0.1",
-			"F 5", "Xyz 2.4", "Rapid 100", "Xyz 0.12" }, described.Take(18));
-		Assert.Equal(new[] { "Rapid 100", "F 5" }, new[] { described[18], described[20] });
+			"Rapid 100", "Xyz 0.05", "F 5", "Xyz 1.4", "Rapid 100", "Xyz 0.12" }, described.Take(20));
+		Assert.Equal(new[] { "Rapid 100", "F 5" }, new[] { described[20], described[22] });
 		Near(new vec3d_t(10, 0, -3), Ends(acts[5]).End);
 		Near(new vec3d_t(10, 0, -8), Ends(acts[11]).End);
+		Near(new vec3d_t(10, 0, -3), Ends(acts[15]).End);
 		AssertChain(acts, new vec3d_t(0, 0, 50), new vec3d_t(10, 0, 50));
 	}
 

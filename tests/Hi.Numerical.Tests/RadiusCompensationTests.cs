@@ -138,6 +138,58 @@ public class RadiusCompensationTests
 	}
 
 	/// <summary>
+	/// The same path with a plunge to Z-2 between the X40 line and the arc: the arc's transient
+	/// begin lies at the plunged height, where the tool is.
+	/// </summary>
+	[Fact]
+	public void ArcAfterPlungeBeginsAtThePlungedHeight()
+	{
+		var env = Env();
+		var program = new LinkedList<HardNcLine>();
+		Add(program, env, "G01 X0 Y0 Z5", new vec3d_t(0, 0, 5), NcFlag.G01);
+		Add(program, env, "G41 D1 X20 Y0", new vec3d_t(20, 0, 5), NcFlag.G41).Group07_D = 1;
+		Add(program, env, "X40 Y0", new vec3d_t(40, 0, 5));
+		Add(program, env, "Z-2", new vec3d_t(40, 0, -2));
+		var arc = Add(program, env, "G02 X40 Y-20 I-10 J-10", new vec3d_t(40, -20, -2), NcFlag.G02);
+		arc.ArcNcArg.Ijk = new vec3d_t(-10, -10, 0);
+		Add(program, env, "G01 X0 Y-20", new vec3d_t(0, -20, -2), NcFlag.G01);
+		Add(program, env, "G40 X0 Y0", new vec3d_t(0, 0, -2), NcFlag.G40);
+		Assert.True(Resolve(program, env, null));
+
+		double side = 5 / Math.Sqrt(2);
+		Near(new vec3d_t(40 + side, side, -2), arc.RadiusCompensationBuf.TransientBeginProgramPos.Value);
+	}
+
+	/// <summary>
+	/// Under G12.1 a compensated G01 runs between the compensated polar positions, as a
+	/// compensated arc does: X20 C10 to X-20 C10 with the next move down to C-10 ends at (-15,5).
+	/// </summary>
+	[Fact]
+	public void PolarLineRunsOnCompensatedPositions()
+	{
+		var env = Env();
+		var program = new LinkedList<HardNcLine>();
+		var text = "";
+		HardNcLine Polar(string line, vec3d_t pos, params NcFlag[] flags)
+		{
+			var added = Add(program, env, line, pos, flags);
+			added.CoordinateInterpolationMode = CoordinateInterpolationMode.Polar;
+			added.PolarEntry = new PolarEntry(ref text, env, pos);
+			return added;
+		}
+		Add(program, env, "G01 X20 C0", new vec3d_t(20, 0, 0), NcFlag.G01).Feedrate_mmds = 10;
+		Polar("G12.1", new vec3d_t(20, 0, 0), NcFlag.G12p1);
+		Polar("G41 D1 X20 C10", new vec3d_t(20, 10, 0), NcFlag.G41).Group07_D = 1;
+		var line = Polar("X-20", new vec3d_t(-20, 10, 0));
+		Polar("X-20 C-10", new vec3d_t(-20, -10, 0));
+		Polar("G40 X20", new vec3d_t(20, -10, 0), NcFlag.G40);
+		Assert.True(Resolve(program, env, null));
+
+		var polar = Assert.Single(NcProc.GetActs(env, program.Find(line), null).OfType<ActMcPolarLinearContour>());
+		Near(new vec3d_t(-15, 5, 0), polar.ProgramPolarRxczs.cur);
+	}
+
+	/// <summary>
 	/// A step of 4 mm between two left turns is shorter than the tool radius, so the compensated
 	/// move runs backwards; an anticlockwise half circle of radius 3 is smaller than the tool.
 	/// Each warns of overcut once, naming its own line (index 2).
