@@ -54,7 +54,7 @@ public static class HardNcUtil{
     /// </summary>
     public static Regex LineBeginCsScriptRegex {
         get {
-            return LineBeginCsScriptRegexXXX;
+            return lineBeginCsScriptRegex;
         }
     }
     /// <summary>
@@ -63,7 +63,7 @@ public static class HardNcUtil{
     /// </summary>
     public static Regex LineEndCsScriptRegex {
         get {
-            return LineEndCsScriptRegexXXX;
+            return lineEndCsScriptRegex;
         }
     }
     #endregion
@@ -104,8 +104,8 @@ public static class HardNcUtil{
             #region 去掉C#脚本
             if (comment.CommentMark == CommentMark.Quote) {
                 string content = comment.Content;
-                content = RemoveMatch(content, LineBeginCsScriptRegexXXX);
-                content = RemoveMatch(content, LineEndCsScriptRegexXXX);
+                content = RemoveMatch(content, lineBeginCsScriptRegex);
+                content = RemoveMatch(content, lineEndCsScriptRegex);
                 // A parenthesis comment was unwrapped by GrabQuoteComment, so whatever text
                 // survives script removal is wrapped again before it goes back on the line; if
                 // nothing is left, the empty pair is dropped entirely.
@@ -113,8 +113,8 @@ public static class HardNcUtil{
             }
             else {
                 string fullText = comment.FullText;
-                fullText = RemoveMatch(fullText, LineBeginCsScriptRegexXXX);
-                fullText = RemoveMatch(fullText, LineEndCsScriptRegexXXX);
+                fullText = RemoveMatch(fullText, lineBeginCsScriptRegex);
+                fullText = RemoveMatch(fullText, lineEndCsScriptRegex);
                 // Line-style comments keep their mark inside FullText, so the remainder is
                 // appended as it stands, with no re-wrapping.
                 return result + fullText;
@@ -156,7 +156,7 @@ public static class HardNcUtil{
         if (lineBeginCsScript.Equals(StringTable.DecodedString64())) {
             lineBeginCsScript = null;
         } else {
-            lineBeginCsScript = lineBeginCsScript.Substring(StringTable.DecodedString189().Count());
+            lineBeginCsScript = lineBeginCsScript.Substring(StringTable.DecodedString189().Length);
         }
         if (lineEndCsScript.Equals(StringTable.DecodedString64())) {
             lineEndCsScript = null;
@@ -164,12 +164,12 @@ public static class HardNcUtil{
         }
         // Reached only when an end-of-line script matched; the begin script was already settled
         // above and is not affected by this early return.
-        lineEndCsScript = lineEndCsScript.Substring(StringTable.DecodedString190().Count());
+        lineEndCsScript = lineEndCsScript.Substring(StringTable.DecodedString190().Length);
         #endregion
     }
     static string TagPrefix => StringTable.DecodedString43();
-    static Regex QuoteCommentRegex => QuoteCommentRegexXXX;
-	static readonly Regex QuoteCommentRegexXXX = new Regex(StringTable.DecodedString203());
+    static Regex QuoteCommentRegex => quoteCommentRegex;
+	static readonly Regex quoteCommentRegex = new Regex(StringTable.DecodedString203());
     /// <summary>
     /// 从nc行获得圆括号注释，并去掉源字符串里面的圆括号注释
     /// </summary>
@@ -183,7 +183,7 @@ public static class HardNcUtil{
 			// Replace removes every copy of the matched comment from the line, not just the first.
 			// The Substring drops the first and last character, which are the enclosing brackets.
 			text = text.Replace(match.Value, StringTable.DecodedString64());
-			comment = new HardNcComment(matched.Substring(1, matched.Count() - 2), CommentMark.Quote);
+			comment = new HardNcComment(matched.Substring(1, matched.Length - 2), CommentMark.Quote);
 			return text;
 		}
 		comment = null;
@@ -194,7 +194,7 @@ public static class HardNcUtil{
     /// <para/>除掉百分号的部分作为注释。
     /// </summary>
 	public static string GrabHeadPercentComment(string ncLineText, out HardNcComment ncComment) {
-		var match = System.Text.RegularExpressions.Regex.Match(ncLineText, StringTable.DecodedString191());
+		var match = Regex.Match(ncLineText, StringTable.DecodedString191());
 		if (match.Success) {
 			ncLineText = ncLineText.Replace(match.Value, StringTable.DecodedString64());
 			// Substring(1) drops the single leading mark character, and the rest of the match
@@ -214,7 +214,7 @@ public static class HardNcUtil{
     /// <param name="comment"></param>
     /// <returns></returns>
     static string GrabLineComment(string text, CommentMark commentMark, string markText, out HardNcComment comment) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, System.Text.RegularExpressions.Regex.Escape(markText) + StringTable.DecodedString192());
+		var match = Regex.Match(text, Regex.Escape(markText) + StringTable.DecodedString192());
 		if (match.Success) {
 			text = text.Replace(match.Value, StringTable.DecodedString64());
 			// The mark itself is cut off by its length, so the content starts right after it;
@@ -248,8 +248,8 @@ public static class HardNcUtil{
 		}
 		return text;
     }
-	static readonly Regex LineBeginCsScriptRegexXXX = new Regex(Regex.Escape(StringTable.DecodedString189()) + StringTable.DecodedString202());
-	static readonly Regex LineEndCsScriptRegexXXX = new Regex(Regex.Escape(StringTable.DecodedString190()) + StringTable.DecodedString202());
+	static readonly Regex lineBeginCsScriptRegex = new Regex(Regex.Escape(StringTable.DecodedString189()) + StringTable.DecodedString202());
+	static readonly Regex lineEndCsScriptRegex = new Regex(Regex.Escape(StringTable.DecodedString190()) + StringTable.DecodedString202());
     /// <summary>
     /// 操作原始字符串，去掉注释内容，原始字符串并没有被修改
     /// </summary>
@@ -287,7 +287,7 @@ public static class HardNcUtil{
         return NcParsers.SoftNcUtil.GrabFlag(ref text, tag);
 	}
     internal static bool TryGrabFlag(ref string text, string tag) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, StringTable.DecodedString194() + tag);
+		var match = Regex.Match(text, StringTable.DecodedString194() + tag);
 		if (match.Success) {
 			text = text.Replace(match.Value, StringTable.DecodedString64());
 			return true;
@@ -300,7 +300,7 @@ public static class HardNcUtil{
     /// throws.
     /// </summary>
     internal static string GrabNamedValue(ref string text, out string value) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + StringTable.DecodedString195());
+		var match = Regex.Match(text, TagPrefix + StringTable.DecodedString195());
 		if (match.Success) {
 			text = text.Replace(match.Value, StringTable.DecodedString64());
 			var parts = match.Value.Split(StringTable.DecodedString86(), StringSplitOptions.TrimEntries);
@@ -315,7 +315,7 @@ public static class HardNcUtil{
     /// number goes through IsoNcProc with factor 1.
     /// </summary>
     internal static int GrabIntegerTag(ref string text, string tag) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + tag + StringTable.DecodedString196());
+		var match = Regex.Match(text, TagPrefix + tag + StringTable.DecodedString196());
 		if (match.Success) {
 			text = text.Replace(match.Value, StringTable.DecodedString64());
 			return IsoNcProc(double.Parse(match.Value.Replace(tag, StringTable.DecodedString64()).Trim()), 1.0);
@@ -327,7 +327,7 @@ public static class HardNcUtil{
     /// parse failure leaves text unchanged.
     /// </summary>
     internal static double GrabDoubleTag(ref string text, string tag) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + tag + StringTable.DecodedString197());
+		var match = Regex.Match(text, TagPrefix + tag + StringTable.DecodedString197());
 		if (match.Success) {
 			var num = double.Parse(match.Value.Replace(tag, StringTable.DecodedString64()).Trim());
 			text = text.Replace(match.Value, StringTable.DecodedString64());
@@ -339,7 +339,7 @@ public static class HardNcUtil{
     /// Unlike GrabIntegerTag, the value is not trimmed before parsing.
     /// </summary>
     internal static int GrabRawIntTag(ref string text, string tag) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + tag + StringTable.DecodedString198());
+		var match = Regex.Match(text, TagPrefix + tag + StringTable.DecodedString198());
 		if (match.Success) {
 			text = text.Replace(match.Value, StringTable.DecodedString64());
 			return IsoNcProc(double.Parse(match.Value.Replace(tag, StringTable.DecodedString64())), 1.0);
@@ -350,7 +350,7 @@ public static class HardNcUtil{
     /// Passes factor 1000 to IsoNcProc, and returns -1 when the tag is absent.
     /// </summary>
     internal static int GrabThousandthsTag(ref string text, string tag) {
-		var match = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + tag + StringTable.DecodedString197());
+		var match = Regex.Match(text, TagPrefix + tag + StringTable.DecodedString197());
 		if (match.Success) {
 			text = text.Replace(match.Value, StringTable.DecodedString64());
 			return IsoNcProc(double.Parse(match.Value.Replace(tag, StringTable.DecodedString64())), 1000.0);
@@ -388,25 +388,25 @@ public static class HardNcUtil{
 		return new vec3d_t(GrabDoubleValue(ref text, StringTable.DecodedString199(), enableIntegerShrink), GrabDoubleValue(ref text, StringTable.DecodedString200(), enableIntegerShrink), GrabDoubleValue(ref text, StringTable.DecodedString162(), enableIntegerShrink));
     }
     internal static Abc GrabAbc(ref string text, bool enableIntegerShrink) {
-		return new Abc(Hi.Geom.MathUtil.ToRad(GrabDoubleValue(ref text, StringTable.DecodedString60(), enableIntegerShrink)), Hi.Geom.MathUtil.ToRad(GrabDoubleValue(ref text, StringTable.DecodedString61(), enableIntegerShrink)), Hi.Geom.MathUtil.ToRad(GrabDoubleValue(ref text, StringTable.DecodedString62(), enableIntegerShrink)));
+		return new Abc(MathUtil.ToRad(GrabDoubleValue(ref text, StringTable.DecodedString60(), enableIntegerShrink)), MathUtil.ToRad(GrabDoubleValue(ref text, StringTable.DecodedString61(), enableIntegerShrink)), MathUtil.ToRad(GrabDoubleValue(ref text, StringTable.DecodedString62(), enableIntegerShrink)));
     }
 	/// <summary>
 	/// 可以在一个参数不存在些也能赋值，但是顺序靠后的等各个参数不可改变位置，否则失败
     /// <para/> tagNumber.ToString(tagNumberFormat)，如果不含小数点，则后面的0去掉尾随的0；
 	/// </summary>
 	public static void SetTagNumber(ref string ncLineTextWithoutComment, string tag, double tagNumber, string tagNumberFormat) {
-        var mc = System.Text.RegularExpressions.Regex.Match(ncLineTextWithoutComment, TagPrefix + tag + StringTable.DecodedString201());
+        var match = Regex.Match(ncLineTextWithoutComment, TagPrefix + tag + StringTable.DecodedString201());
         string valueString;
-        if (mc.Success) {
+        if (match.Success) {
             if (double.IsNaN(tagNumber)) {
-                ncLineTextWithoutComment = ncLineTextWithoutComment.Replace(mc.Value, StringTable.DecodedString64());
+                ncLineTextWithoutComment = ncLineTextWithoutComment.Replace(match.Value, StringTable.DecodedString64());
                 return;
             } else {
                 valueString = tagNumber.ToString(tagNumberFormat);
                 if (valueString.Contains('.')) {
                     valueString = valueString.TrimEnd('0');
                 }
-                ncLineTextWithoutComment = ncLineTextWithoutComment.Replace(mc.Value, tag + valueString);
+                ncLineTextWithoutComment = ncLineTextWithoutComment.Replace(match.Value, tag + valueString);
                 return;
             }
         }else if (!double.IsNaN(tagNumber)) {
@@ -424,24 +424,24 @@ public static class HardNcUtil{
     /// </summary>
     static void InsertTagValue(ref string text, string tag, string valueString) {
 		var tags = new List<string> { StringTable.DecodedString77(), StringTable.DecodedString78(), StringTable.DecodedString79(), StringTable.DecodedString199(), StringTable.DecodedString200(), StringTable.DecodedString162(), StringTable.DecodedString60(), StringTable.DecodedString61(), StringTable.DecodedString62(), StringTable.DecodedString94(), StringTable.DecodedString143() };
-		int num = tags.IndexOf(tag);
-		if (num == -1) {
+		int tagIndex = tags.IndexOf(tag);
+		if (tagIndex == -1) {
 			text = text + StringTable.DecodedString181() + tag + valueString;
 			return;
 		}
-		if (num == 0) {
+		if (tagIndex == 0) {
 			for (int i = 1; i < tags.Count; i++) {
-				var match = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + tags[i] + StringTable.DecodedString201());
+				var match = Regex.Match(text, TagPrefix + tags[i] + StringTable.DecodedString201());
 				if (match.Success) {
 					text = text.Replace(match.Value, tag + valueString + StringTable.DecodedString181() + match.Value);
 					return;
 				}
 			}
 		} else {
-			for (int j = num - 1; j >= 0; j--) {
-				var match2 = System.Text.RegularExpressions.Regex.Match(text, TagPrefix + tags[j] + StringTable.DecodedString201());
-				if (match2.Success) {
-					text = text.Replace(match2.Value, match2.Value + StringTable.DecodedString181() + tag + valueString);
+			for (int j = tagIndex - 1; j >= 0; j--) {
+				var match = Regex.Match(text, TagPrefix + tags[j] + StringTable.DecodedString201());
+				if (match.Success) {
+					text = text.Replace(match.Value, match.Value + StringTable.DecodedString181() + tag + valueString);
 					return;
 				}
 			}
