@@ -30,8 +30,8 @@ namespace Hi.Numerical
             Geom.Box3d.Reg(factory);
             NcParsers.Dependencys.Generic.IsoCoordinateTable.Reg(factory);
 
-            factory.Generators.TryAdd(HardNcEnv.XName, (o, p, q, r, s) => new HardNcEnv(o, p, q, r));
-            factory.Generators.TryAdd(Localization.StringTable.DecodedString6(), (o, p, q, r, s) => new HardNcEnv(o, p, q, r));
+            factory.Generators.TryAdd(HardNcEnv.XName, (element, baseDirectory, relFile, progress, args) => new HardNcEnv(element, baseDirectory, relFile, progress));
+            factory.Generators.TryAdd(Localization.StringTable.DecodedString6(), (element, baseDirectory, relFile, progress, args) => new HardNcEnv(element, baseDirectory, relFile, progress));
         }
 
         #region CncBrand
@@ -42,7 +42,7 @@ namespace Hi.Numerical
         /// Changing the brand seeds brand-specific ConfigurationTable entries with TryAdd, so keys
         /// that already exist keep their values and no entry is ever removed on a brand switch.
         /// </summary>
-        public CncBrand CncBrand { get => _cncBrand; set { if (_cncBrand == value) return; _cncBrand = value; this.AddAdd_ConfigurationTable_Data(); } }
+        public CncBrand CncBrand { get => _cncBrand; set { if (_cncBrand == value) return; _cncBrand = value; this.AddDefault_ConfigurationTable_Data(); } }
 
         #endregion CncBrand
 
@@ -111,12 +111,12 @@ namespace Hi.Numerical
         #endregion d. 機構工件安裝
 
         #region XyzabcSolver
-        private Xyzabc.XyzabcSolver _xyzabcModel;
+        private Xyzabc.XyzabcSolver _xyzabcSolver;
         /// <summary>
         /// Setting the solver also recomputes AttacherAtMcZeroOnTableCoordinate from the all-zero
         /// machine pose; assigning null clears it to null.
         /// </summary>
-        public Xyzabc.XyzabcSolver XyzabcSolver { get => _xyzabcModel; set { _xyzabcModel = value; this.AttacherAtMcZeroOnTableCoordinate = _xyzabcModel?.McToPn(new dvec3d_t(0, 0, 0, 0, 0, 0)).Point; } }
+        public Xyzabc.XyzabcSolver XyzabcSolver { get => _xyzabcSolver; set { _xyzabcSolver = value; this.AttacherAtMcZeroOnTableCoordinate = _xyzabcSolver?.McToPn(new dvec3d_t(0, 0, 0, 0, 0, 0)).Point; } }
         #endregion XyzabcSolver
 
 
@@ -250,13 +250,13 @@ namespace Hi.Numerical
         #endregion RapidFeedrate_mmdmin
 
 
-        #region ToolingTime_ms
+        #region ToolingTime
 
 
         private TimeSpan _toolingTime = TimeSpan.Zero;
 
         public TimeSpan ToolingTime { get => _toolingTime; set => _toolingTime = value; }
-        #endregion ToolingTime_ms
+        #endregion ToolingTime
 
         #region EnableIntegerShrinkOnPositionCommand
 
@@ -282,7 +282,7 @@ namespace Hi.Numerical
         readonly Dictionary<string, int> _configurationTable = new Dictionary<string, int>();
         public Dictionary<string, int> ConfigurationTable => _configurationTable;
 
-        private void AddAdd_ConfigurationTable_Data()
+        private void AddDefault_ConfigurationTable_Data()
         {
             if (this.CncBrand == CncBrand.Syntec)
             {
@@ -306,9 +306,9 @@ namespace Hi.Numerical
         #region HeidenhainMasterAxisDir
 
 
-        private int _hdMasterAxisDir;
+        private int _heidenhainMasterAxisDir;
 
-        public int HeidenhainMasterAxisDir { get => _hdMasterAxisDir; set => _hdMasterAxisDir = value; }
+        public int HeidenhainMasterAxisDir { get => _heidenhainMasterAxisDir; set => _heidenhainMasterAxisDir = value; }
 
 
         /// <summary>
@@ -383,7 +383,7 @@ namespace Hi.Numerical
             this.CncBrand = cncBrand;
             // The brand setter returns early when the value equals the field default, so the table
             // is seeded here explicitly to cover that case.
-            this.AddAdd_ConfigurationTable_Data();
+            this.AddDefault_ConfigurationTable_Data();
         }
         #region XName
 
@@ -515,7 +515,7 @@ namespace Hi.Numerical
             }
             // This runs after any loaded table replaces the field, so a file missing the brand's
             // key still gets its default while values present in the file are kept.
-            this.AddAdd_ConfigurationTable_Data();
+            this.AddDefault_ConfigurationTable_Data();
 
             if (this.CncBrand == CncBrand.Heidenhain)
             {
@@ -591,26 +591,23 @@ namespace Hi.Numerical
         public bool CheckStrokeLimit(dvec3d_t mcXyzabc_mm_rad, System.IProgress<Common.Messages.IMessage> mixedProgress)
         {
             bool result = true;
-            var w = mcXyzabc_mm_rad;
             for (int i = 0; i < 3; i++)
             {
                 // Range bounds are inclusive, and a NaN coordinate fails both comparisons, so it
                 // is never reported.
-                if (w.Point.At(i) < this.StrokeLimitXyz_mm.Min.At(i) || w.Point.At(i) > this.StrokeLimitXyz_mm.Max.At(i))
+                if (mcXyzabc_mm_rad.Point.At(i) < this.StrokeLimitXyz_mm.Min.At(i) || mcXyzabc_mm_rad.Point.At(i) > this.StrokeLimitXyz_mm.Max.At(i))
                 {
                     result = false;
-                    // 0x58 plus the index gives X, Y and Z in the message.
-                    Common.Messages.MessageUtil.ValidationErrorFmt(mixedProgress, "", $"{(char)(0x58 + i)} axis out off stroke limit({w.Point.At(i)}/{this.StrokeLimitXyz_mm.Min.At(i)}~{this.StrokeLimitXyz_mm.Max.At(i)})!");
+                    Common.Messages.MessageUtil.ValidationErrorFmt(mixedProgress, "", $"{(char)('X' + i)} axis out off stroke limit({mcXyzabc_mm_rad.Point.At(i)}/{this.StrokeLimitXyz_mm.Min.At(i)}~{this.StrokeLimitXyz_mm.Max.At(i)})!");
                 }
             }
             for (int i = 0; i < 3; i++)
             {
-                if (w.Normal.At(i) < this.StrokeLimitAbc_rad.Min.At(i) || w.Normal.At(i) > this.StrokeLimitAbc_rad.Max.At(i))
+                if (mcXyzabc_mm_rad.Normal.At(i) < this.StrokeLimitAbc_rad.Min.At(i) || mcXyzabc_mm_rad.Normal.At(i) > this.StrokeLimitAbc_rad.Max.At(i))
                 {
                     result = false;
-                    // 0x41 plus the index gives A, B and C; angles are checked in radians but
-                    // reported in degrees.
-                    Common.Messages.MessageUtil.ValidationErrorFmt(mixedProgress, "", $"{(char)(0x41 + i)} axis out off stroke limit({MathUtil.ToDeg(w.Normal.At(i))}/{MathUtil.ToDeg(this.StrokeLimitAbc_rad.Min.At(i))}~{MathUtil.ToDeg(this.StrokeLimitAbc_rad.Max.At(i))})!");
+                    // Angles are checked in radians but reported in degrees.
+                    Common.Messages.MessageUtil.ValidationErrorFmt(mixedProgress, "", $"{(char)('A' + i)} axis out off stroke limit({MathUtil.ToDeg(mcXyzabc_mm_rad.Normal.At(i))}/{MathUtil.ToDeg(this.StrokeLimitAbc_rad.Min.At(i))}~{MathUtil.ToDeg(this.StrokeLimitAbc_rad.Max.At(i))})!");
                 }
             }
 
