@@ -72,14 +72,14 @@ public static class NcFlagUtil {
 	#region flag参照
 
 	/// <summary>
-	/// Returns the first set modal member in enum declaration order. T's values are unboxed as
-	/// NcFlag, so they must share its numbers.
+	/// Returns the first set modal member in enum declaration order. T's values index the bit
+	/// array, so they must share NcFlag's numbers.
 	/// </summary>
 	public static bool HasModalFlag<T>(this BitArray ncFlagBitArray, out T dst) where T : Enum {
 		foreach (T eachNcFlag in Enum.GetValues(typeof(T))) {
 			var ncLifeCycleMode = typeof(NcFlag).GetField(eachNcFlag.ToString()).GetCustomAttribute(typeof(NcLifeCycleAttribute)) as NcLifeCycleAttribute;
 			if (ncLifeCycleMode?.NcLifeCycleMode != NcLifeCycleMode.Modal) { continue; }
-			if (!ncFlagBitArray[(int)(object)(NcFlag)(object)eachNcFlag]) { continue; }
+			if (!ncFlagBitArray[(int)(object)eachNcFlag]) { continue; }
 			dst = eachNcFlag;
 			return true;
 		}
@@ -103,7 +103,7 @@ public static class NcFlagUtil {
 	/// </summary>
 	public static T GetNcFlag<T>(this BitArray ncFlagBitArray) {
 		foreach (T eachNcFlag in Enum.GetValues(typeof(T))) {
-			if (ncFlagBitArray[(int)(object)(NcFlag)(object)eachNcFlag]) {
+			if (ncFlagBitArray[(int)(object)eachNcFlag]) {
 				return eachNcFlag;
 			}
 		}
@@ -129,11 +129,11 @@ public static class NcFlagUtil {
 	/// NaN marks an axis not written in the block. Under G90 it keeps the previous value, and under
 	/// G91 it adds nothing. Example: G91 with previous 10 gives 12.5 for input 2.5 and 10 for NaN.
 	/// </summary>
-	static double GetNcUnit(NcGroup03 b, double c, double d) {
-		return b switch {
-			NcGroup03.G90 => double.IsNaN(c) ? d : c,
-			NcGroup03.G91 => d + (double.IsNaN(c) ? 0 : c),
-			_ => throw new InternalException(b + StringTable.DecodedString213()),
+	static double GetNcUnit(NcGroup03 group03Flag, double v, double preV) {
+		return group03Flag switch {
+			NcGroup03.G90 => double.IsNaN(v) ? preV : v,
+			NcGroup03.G91 => preV + (double.IsNaN(v) ? 0 : v),
+			_ => throw new InternalException(group03Flag + StringTable.DecodedString213()),
 		};
 	}
 	/// <param name="group03Flag"></param>
@@ -141,10 +141,9 @@ public static class NcFlagUtil {
 	/// <param name="preProgramPosition">直前のNc座標。</param>
 	/// <exception cref="Hi.Common.InternalException"></exception>
 	public static vec3d_t GetNcFromSyntax(this NcGroup03 group03Flag, vec3d_t syntexPosition, vec3d_t preProgramPosition) {
-		vec3d_t ret = new (GetNcUnit(group03Flag, syntexPosition.x, preProgramPosition.x),
+		return new (GetNcUnit(group03Flag, syntexPosition.x, preProgramPosition.x),
 			GetNcUnit(group03Flag, syntexPosition.y, preProgramPosition.y),
 			GetNcUnit(group03Flag, syntexPosition.z, preProgramPosition.z));
-		return ret;
 	}
 	/// <summary>
 	/// 絶対値または相対値→直前のNC移動下での絶対値に変換する。
@@ -228,14 +227,14 @@ public static class NcFlagUtil {
 	/// </summary>
 	static double GetMillingToolCompensationHeightMm(int H, MillingToolOffsetTable millingToolOffsetTable, IProgress<IMessage> iProgress) {
 		if (H == 0) { return 0d; }
-		if (!millingToolOffsetTable.TryGetValue(H, out var value2)) {
+		if (!millingToolOffsetTable.TryGetValue(H, out var row)) {
 			MessageUtil.ConfigurationWarningFmt(iProgress,
 				StringTable.DecodedString217(),
 				FormattableStringFactory.Create(StringTable.DecodedString218(), H),
 				null);
 			return default;
 		}
-		return value2.FullHeight_mm;
+		return row.FullHeight_mm;
 	}
 
 	#region 工具長補正量Hからの算出
@@ -282,13 +281,13 @@ public static class NcFlagUtil {
 		if ( D == 0 ) { return 0; }
 
 		// A missing entry returns 0. It warns only when a progress sink is given.
-		if (!millingToolOffsetTable.TryGetValue(D, out var value1)) {
+		if (!millingToolOffsetTable.TryGetValue(D, out var row)) {
 			if (mixedProgress != null) {
 				MessageUtil.ConfigurationWarningFmt(mixedProgress, StringTable.DecodedString220(), FormattableStringFactory.Create(StringTable.DecodedString221(), D), null);
 			}
 			return 0;
 		}
-		var toolR = value1.FullRadius_mm;
+		var toolR = row.FullRadius_mm;
 		// G41 gives a positive radius and G42 a negative one. Any other state throws.
 		if (ncFlagBitArray[(int)NcFlag.G41]) { return toolR; }
 		if (ncFlagBitArray[(int)NcFlag.G42]) { return toolR * -1; }
@@ -326,7 +325,7 @@ public static class NcFlagUtil {
 						ncEnv.HeidenhainDatumShiftTable[heidenhainCycleDef7Arg.DatumTableId] = datumShiftVec;
 					}
 				}
-				datumShiftVec += -datumPresetVec - attacherMc; ;
+				datumShiftVec += -datumPresetVec - attacherMc;
 			}
 			else {
 				// A table id of -1 selects the shift written in the program, which must then be
@@ -382,8 +381,7 @@ public static class NcFlagUtil {
 
 		}
 		else if (ncFlagBitArray[(int)NcFlag.G68p2]) {
-			var tmpG68p2 = ncArgGroup16 as NcArgG68p2;
-			isG68p2Successed = tmpG68p2.GetTransformation(coordinateConverterForG68p2, out var mat);
+			isG68p2Successed = (ncArgGroup16 as NcArgG68p2).GetTransformation(coordinateConverterForG68p2, out var mat);
 			return mat;
 		}
 		else if (ncFlagBitArray[(int)NcFlag.SiemensCycle800]) {
@@ -395,9 +393,8 @@ public static class NcFlagUtil {
 			return mat4d_t.Idt;
 		}
 		else if (ncFlagBitArray[(int)NcFlag.HeidenhainPlaneSpatial]) {
-			var tmp = ncArgGroup16 as HeidenhainPlaneSpatialArg;
 			isG68p2Successed = null;
-			return tmp.TiltingTransformation;
+			return (ncArgGroup16 as HeidenhainPlaneSpatialArg).TiltingTransformation;
 		}
 		else if (ncArgGroup16 is NcArgSiemensFrame siemensFrame) {
 			isG68p2Successed = null;
