@@ -43,7 +43,7 @@ namespace Hi.Numerical
         /// </summary>
         private static double EuclideanDistance(vec3d_t v)
         {
-            return Math.Sqrt(0 + v.Enumerate().Select(f => double.IsNaN(f) ? 0 : f.Square()).Sum());
+            return Math.Sqrt(v.Enumerate().Select(f => double.IsNaN(f) ? 0 : f.Square()).Sum());
         }
         /// <summary>
         /// Rotary components are converted to degrees before being summed with the linear ones, so
@@ -51,7 +51,7 @@ namespace Hi.Numerical
         /// </summary>
         private static double EuclideanDistance(dvec3d_t dv)
         {
-            return Math.Sqrt(0 + dv.Point.Enumerate().Select(f => double.IsNaN(f) ? 0 : f.Square()).Sum()
+            return Math.Sqrt(dv.Point.Enumerate().Select(f => double.IsNaN(f) ? 0 : f.Square()).Sum()
                 + dv.Normal.Enumerate().Select(f => double.IsNaN(f) ? 0 : f.ToDeg().Square()).Sum());
         }
         /// <summary>
@@ -195,8 +195,7 @@ namespace Hi.Numerical
                 {
                     continue;
                 }
-                var maxRotarySpeed = (ncEnv.MaxRotarySpeedABC_radds);
-                CalcActDuration(maxRotarySpeed.At(i), linearMapAxes.Normal.At(i), ref durs[3 + i]);
+                CalcActDuration(ncEnv.MaxRotarySpeedABC_radds.At(i), linearMapAxes.Normal.At(i), ref durs[3 + i]);
             }
 
             // No axis moves, so no act is produced.
@@ -222,8 +221,7 @@ namespace Hi.Numerical
                 double ab = t < durs[4] ? MathUtil.Interpolate(beginMcDvec.Normal.Y, endMcDvec.Normal.Y, t / durs[4]) : endMcDvec.Normal.Y;
                 double ac = t < durs[5] ? MathUtil.Interpolate(beginMcDvec.Normal.Z, endMcDvec.Normal.Z, t / durs[5]) : endMcDvec.Normal.Z;
                 var end = new dvec3d_t(ax, ay, az, aa, ab, ac);
-                var ar = new ActMcXyzabcLinearContour(new(beginMc, end), jogTimeSpan, ncEnv.XyzabcSolver);
-                yield return ar;
+                yield return new ActMcXyzabcLinearContour(new(beginMc, end), jogTimeSpan, ncEnv.XyzabcSolver);
                 beginMc = end;
                 lastTime = t;
             }
@@ -279,17 +277,15 @@ namespace Hi.Numerical
                 return null;
             }
             var arcNcArg = ncLine.ArcNcArg;
-            bool isClockwise = NcFlagUtil.IsFlagActivated(ncLine.NcFlagBitArray, NcFlag.G03);
-            var pBeg = progBeginPos;
-            var pEnd = progEndPos;
+            bool isCcw = NcFlagUtil.IsFlagActivated(ncLine.NcFlagBitArray, NcFlag.G03);
 
-            int indexSidework;
+            int turnCount;
 
             // The R form takes the turn count from L. An L of -1 means L was not given, and then
             // there are no extra turns.
             if (arcNcArg.R is not double.NaN)
             {
-                indexSidework = arcNcArg.RepeatCount == -1 ? 0 : arcNcArg.RepeatCount - 1;
+                turnCount = arcNcArg.RepeatCount == -1 ? 0 : arcNcArg.RepeatCount - 1;
             }
             else
             {
@@ -297,34 +293,34 @@ namespace Hi.Numerical
                 // floor(travel / pitch). Example: 10 mm travel at a 2.5 mm pitch gives 4. An L
                 // that disagrees is reported but not used.
                 int indexOfOrthogonalPlane = ncLine.ProgramOrthogonalPlaneNormal.MaxAbsDir;
-                double qp = arcNcArg.IsIjkAbsolute ? double.NaN : arcNcArg.Ijk.At(indexOfOrthogonalPlane);
-                if (qp is not 0 && qp is not double.NaN)
+                double pitch = arcNcArg.IsIjkAbsolute ? double.NaN : arcNcArg.Ijk.At(indexOfOrthogonalPlane);
+                if (pitch is not 0 && pitch is not double.NaN)
                 {
-                    indexSidework = (int)Math.Floor((progEndPos.At(indexOfOrthogonalPlane) - progBeginPos.At(indexOfOrthogonalPlane)) / qp);
-                    if (arcNcArg.RepeatCount != -1 && indexSidework != arcNcArg.RepeatCount - 1)
+                    turnCount = (int)Math.Floor((progEndPos.At(indexOfOrthogonalPlane) - progBeginPos.At(indexOfOrthogonalPlane)) / pitch);
+                    if (arcNcArg.RepeatCount != -1 && turnCount != arcNcArg.RepeatCount - 1)
                     {
                         mixedProgress?.ValidationWarningFmt(nameof(ProgLocalizationSettings.Ins.LletAssignmentMayBeIncorrect),
-                            FormattableStringFactory.Create(StringTable.DecodedString233(), arcNcArg.RepeatCount, indexSidework));
+                            FormattableStringFactory.Create(StringTable.DecodedString233(), arcNcArg.RepeatCount, turnCount));
                     }
                 }
                 else
                 {
                     // With no pitch and no L, an arc whose begin and end coincide in the plane
                     // (within 1e-6) is taken as one full circle; otherwise it gets no extra turn.
-                    indexSidework = arcNcArg.RepeatCount == -1 ? (pBeg.GetVec2dByPlaneDir(indexOfOrthogonalPlane).Equals(pEnd.GetVec2dByPlaneDir(indexOfOrthogonalPlane), 1e-6) ? 1 : 0) : arcNcArg.RepeatCount - 1;
+                    turnCount = arcNcArg.RepeatCount == -1 ? (progBeginPos.GetVec2dByPlaneDir(indexOfOrthogonalPlane).Equals(progEndPos.GetVec2dByPlaneDir(indexOfOrthogonalPlane), 1e-6) ? 1 : 0) : arcNcArg.RepeatCount - 1;
                 }
             }
 
             // The plane normal is flipped by the turning direction, so the G03 flag decides the
             // sign passed to GetDerivative.
-            vec3d_t orthogonalPlaneNormal = ncLine.ProgramOrthogonalPlaneNormal * (isClockwise ? 1 : -1);
+            vec3d_t orthogonalPlaneNormal = ncLine.ProgramOrthogonalPlaneNormal * (isCcw ? 1 : -1);
             vec3d_t beginDir = default, endDir = default;
             double beginRadius = default, endRadius = default, sweepAngle = default, arcLength = default;
-            ActMcXyzSpiralContour.GetDerivative(pBeg, pEnd, center, orthogonalPlaneNormal, indexSidework,
+            ActMcXyzSpiralContour.GetDerivative(progBeginPos, progEndPos, center, orthogonalPlaneNormal, turnCount,
                 ref beginDir, ref beginRadius, ref endRadius, ref endDir, ref sweepAngle, ref arcLength);
             // Warns when the begin and end radii do not close the arc consistently; the act is
             // still built.
-            if (ArcRadialClosure.TryDescribe(beginRadius, endRadius, arcLength, (pEnd - pBeg).Length, out var closureMessage, out var closureData))
+            if (ArcRadialClosure.TryDescribe(beginRadius, endRadius, arcLength, (progEndPos - progBeginPos).Length, out var closureMessage, out var closureData))
             {
                 mixedProgress?.ValidationWarning(StringTable.DecodedString234(), closureMessage, closureData);
             }
@@ -342,7 +338,7 @@ namespace Hi.Numerical
             // Program positions along the arc are mapped to machine positions lazily, as the act
             // is sampled.
             Func<vec3d_t, dvec3d_t> posMap = progPos => ncLine.GetMcByProgramPos(progPos, ncEnv, null, mixedProgress, out _);
-            return new(progBeginPos, progEndPos, center, orthogonalPlaneNormal, indexSidework,
+            return new(progBeginPos, progEndPos, center, orthogonalPlaneNormal, turnCount,
                   TimeSpan.FromSeconds(duration_s), posMap);
         }
         /// <summary>
@@ -384,7 +380,7 @@ namespace Hi.Numerical
 
             if (IsFlagChanged(preNcLine, curNcLine, NcFlag.Cooling) == true)
             {
-                yield return new ActCooling(curNcLine.NcFlagBitArray[79]);
+                yield return new ActCooling(curNcLine.NcFlagBitArray[(int)NcFlag.Cooling]);
             }
 
             // 本行计算上若是转数和方向均没有变化，则不生成Act
@@ -392,14 +388,14 @@ namespace Hi.Numerical
             // Direction is emitted before speed. A stopped spindle is Stop whatever the speed.
             if (isSpindleSpeedChanged == true)
             {
-                var r = NcFlagUtil.GetModalNcFlag<NcGroupSpindleRotation>(curNcLine.NcFlagBitArray) switch
+                var direction = NcFlagUtil.GetModalNcFlag<NcGroupSpindleRotation>(curNcLine.NcFlagBitArray) switch
                 {
                     NcGroupSpindleRotation.SpindleStop => SpindleDirection.Stop,
                     NcGroupSpindleRotation.SpindleCw => SpindleDirection.CW,
                     NcGroupSpindleRotation.SpindleCcw => SpindleDirection.CCW,
                     _ => throw new InternalException(),
                 };
-                yield return new ActSpindleDirection(r);
+                yield return new ActSpindleDirection(direction);
                 yield return new ActSpindleSpeed()
                 {
                     SpindleSpeed_rpm = curNcLine.SpindleSpeed_rpm,
@@ -441,16 +437,15 @@ namespace Hi.Numerical
                 {
                     feedrate_mmds = ncEnv.RapidFeedrate_mmds;
                     yield return new ActRapid(feedrate_mmds);
-                    var endProgPos = curNcLine.ProgramToMcXyz(ncEnv, curNcLine.G28Arg.IntermediateNcXyzabc, out _, mixedProgress);
-                    var imediateMapping = new dvec3d_t(endProgPos, curNcLine.McAbc_rad);
-                    ActMcXyzabcLinearContour imediateMappingAct = DerivativeAct(preNcLine.McXyzabc, imediateMapping, ncEnv, feedrate_mmds, enableShortestRotary);
-                    if (imediateMappingAct.ActDuration != TimeSpan.Zero)
+                    var intermediateMcXyz = curNcLine.ProgramToMcXyz(ncEnv, curNcLine.G28Arg.IntermediateNcXyzabc, out _, mixedProgress);
+                    var intermediateMc = new dvec3d_t(intermediateMcXyz, curNcLine.McAbc_rad);
+                    ActMcXyzabcLinearContour intermediateAct = DerivativeAct(preNcLine.McXyzabc, intermediateMc, ncEnv, feedrate_mmds, enableShortestRotary);
+                    if (intermediateAct.ActDuration != TimeSpan.Zero)
                     {
-                        yield return imediateMappingAct;
+                        yield return intermediateAct;
                     }
 
-                    var act = DerivativeActByEqdsTime(imediateMapping, curNcLine.McXyzabc, ncEnv, ncEnv.RapidFeedrate_mmds, enableShortestRotary);
-                    foreach (var item in act)
+                    foreach (var item in DerivativeActByEqdsTime(intermediateMc, curNcLine.McXyzabc, ncEnv, ncEnv.RapidFeedrate_mmds, enableShortestRotary))
                     {
                         yield return item;
                     }
@@ -559,7 +554,7 @@ namespace Hi.Numerical
                         yield return item;
                     }
                 }
-                else if (NcFlagUtil.HasModalFlag<NcGroup01>(curNcLine.NcFlagBitArray, out var group) == true)
+                else if (NcFlagUtil.HasModalFlag<NcGroup01>(curNcLine.NcFlagBitArray, out _) == true)
                 {
                     throw new InvalidProgramException($"{ProgLocalizationSettings.Ins.NcLineHasUnrecognizedCommand}G{NcFlagUtil.GetNcFlag<NcGroup01>(curNcLine.NcFlagBitArray)}" +
                         $"{ProgLocalizationSettings.Ins.PossibleCncLocaleMismatch}");
@@ -613,19 +608,19 @@ namespace Hi.Numerical
                 // Compensation can add a straight lead-in to the arc start, an arc, and a straight
                 // lead-out from the arc end. Whichever transient points exist decide which pieces
                 // are emitted.
-                if (compensateBuf?.TransientBeginProgramPos is vec3d_t tbpp)
+                if (compensateBuf?.TransientBeginProgramPos is vec3d_t transientBegin)
                 {
-                    yield return MakeActMcPolarLinearContour(preNcLine.McXyzabc, preNcLine.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? preNcLine.ProgramPos, tbpp,
+                    yield return MakeActMcPolarLinearContour(preNcLine.McXyzabc, preNcLine.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? preNcLine.ProgramPos, transientBegin,
                         curNcLine.Feedrate_mmds, ncEnv, curNcLine, mixedProgress);
-                    if (compensateBuf.TransientEndProgramPos is vec3d_t tep)
+                    if (compensateBuf.TransientEndProgramPos is vec3d_t transientEnd)
                     {
-                        yield return MakeActMcXyzSpiralContour(tbpp, tep, compensateBuf.CenterProgramPos, curNcLine, ncEnv, mixedProgress);
-                        yield return MakeActMcPolarLinearContour(compensateBuf.TransientEndMc, tep, compensateBuf.CompensatedPosOnProgramCoordinate,
+                        yield return MakeActMcXyzSpiralContour(transientBegin, transientEnd, compensateBuf.CenterProgramPos, curNcLine, ncEnv, mixedProgress);
+                        yield return MakeActMcPolarLinearContour(compensateBuf.TransientEndMc, transientEnd, compensateBuf.CompensatedPosOnProgramCoordinate,
                             curNcLine.Feedrate_mmds, ncEnv, curNcLine, mixedProgress);
                     }
                     else
                     {
-                        yield return MakeActMcXyzSpiralContour(tbpp, compensateBuf.CompensatedPosOnProgramCoordinate, compensateBuf.CenterProgramPos, curNcLine, ncEnv, mixedProgress);
+                        yield return MakeActMcXyzSpiralContour(transientBegin, compensateBuf.CompensatedPosOnProgramCoordinate, compensateBuf.CenterProgramPos, curNcLine, ncEnv, mixedProgress);
                     }
                 }
                 else if (compensateBuf?.TransientEndProgramPos is vec3d_t endPos)
@@ -643,8 +638,8 @@ namespace Hi.Numerical
             else
             {
                 // Without compensation, the arc runs between the raw program positions.
-                var beginKneadingPos = curNcLine.ArcNcArg.GetCenterOrCenterOnBeginPlane(preNcLine.ProgramPos, curNcLine.ProgramPos, curNcLine.ProgramOrthogonalPlaneNormal, curNcLine.NcFlagBitArray[3]);
-                yield return MakeActMcXyzSpiralContour(preNcLine.ProgramPos, curNcLine.ProgramPos, beginKneadingPos, curNcLine, ncEnv, mixedProgress);
+                var centerPos = curNcLine.ArcNcArg.GetCenterOrCenterOnBeginPlane(preNcLine.ProgramPos, curNcLine.ProgramPos, curNcLine.ProgramOrthogonalPlaneNormal, curNcLine.NcFlagBitArray[(int)NcFlag.G03]);
+                yield return MakeActMcXyzSpiralContour(preNcLine.ProgramPos, curNcLine.ProgramPos, centerPos, curNcLine, ncEnv, mixedProgress);
             }
         }
 
@@ -859,9 +854,9 @@ namespace Hi.Numerical
             }
             else if (curNcLine.CoordinateInterpolationMode is CoordinateInterpolationMode.Cartesian)
             {
-                var mdbmc = curNcLine.GetMcByProgramPos(mdBeginProgramPos, ncEnv, null, mixedProgress, out _);
-                var mdemc = curNcLine.GetMcByProgramPos(mdEndProgramPos, ncEnv, null, mixedProgress, out _);
-                return DerivativeAct(mdbmc.Point, mdemc.Point, feedrate_mmds);
+                var beginMc = curNcLine.GetMcByProgramPos(mdBeginProgramPos, ncEnv, null, mixedProgress, out _);
+                var endMc = curNcLine.GetMcByProgramPos(mdEndProgramPos, ncEnv, null, mixedProgress, out _);
+                return DerivativeAct(beginMc.Point, endMc.Point, feedrate_mmds);
             }
             else
             {
