@@ -125,7 +125,7 @@ public class RadiusCompensationBuf
 
 		var curr = hardNcDataNode.Value;
 
-		vec3d_t? mixedTrjAftrCp;
+		vec3d_t? trajectory;
 		if (curr.NcFlagBitArray[(int)NcGroup01.G02] || curr.NcFlagBitArray[(int)NcGroup01.G03])
 		{
 			//次の動作がArcだった場合は自身の終点からの中心位置を求める
@@ -136,13 +136,13 @@ public class RadiusCompensationBuf
 			var programOrthogonalPlaneNormal = curr.ProgramOrthogonalPlaneNormal;
 
 			//平面法線ベクトル ×（始点→終点ベクトル）で「終点法線ベクトル」を求める
-			var z = centerOrCenterOnBeginPlane - curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate;
+			var tangent = centerOrCenterOnBeginPlane - curr.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate;
 			//plane normal has a direction, so left and right hand well be decided by rotation direction.
-			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.G03] ? 1 : -1));
+			tangent = tangent.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.G03] ? 1 : -1));
 
 			// G03 crosses with the normal and G02 with its negation, so the tangent follows the
 			// rotation direction.
-			mixedTrjAftrCp = z.GetNormalized();
+			trajectory = tangent.GetNormalized();
 		}
 		else
 		{
@@ -150,9 +150,9 @@ public class RadiusCompensationBuf
 			if (v.Length <= PerpendicularEpsilon) return precedingSegmentTransientTrajectory;
 
 			//過渡動作考慮の終点＝次区間径補正位置に対して垂直ベクトル
-			mixedTrjAftrCp = v.GetNormalized();
+			trajectory = v.GetNormalized();
 		}
-		return mixedTrjAftrCp;
+		return trajectory;
 	}
 	/// <summary>
 	/// Same as CalcTransientTrajectory, but measured at beginPos. A null buffer makes a line
@@ -164,7 +164,7 @@ public class RadiusCompensationBuf
 		var curr = hardNcDataNode.Value;
 		var compensatedPos = curr.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? beginPosOnProgramCoordinate;
 
-		vec3d_t? mixedTrjAftrCp;
+		vec3d_t? trajectory;
 		if (curr.NcFlagBitArray[(int)NcGroup01.G02] || curr.NcFlagBitArray[(int)NcGroup01.G03])
 		{
 			//次の動作がArcだった場合は自身の終点からの中心位置を求める
@@ -173,11 +173,11 @@ public class RadiusCompensationBuf
 			//平面法線
 			var programOrthogonalPlaneNormal = curr.ProgramOrthogonalPlaneNormal;
 
-			var z = centerOrCenterOnBeginPlane - beginPosOnProgramCoordinate;
+			var tangent = centerOrCenterOnBeginPlane - beginPosOnProgramCoordinate;
 			//plane normal has a direction, so left and right hand well be decided by rotation direction.
-			z = z.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.G03] ? 1 : -1));
+			tangent = tangent.GetCross(programOrthogonalPlaneNormal * (curr.NcFlagBitArray[(int)NcGroup01.G03] ? 1 : -1));
 
-			mixedTrjAftrCp = z.GetNormalized();
+			trajectory = tangent.GetNormalized();
 		}
 		else
 		{
@@ -185,14 +185,14 @@ public class RadiusCompensationBuf
 			if (v.Length <= PerpendicularEpsilon) return precedingSegmentTransientTrajectory;
 
 			//過渡動作考慮の終点＝次区間径補正位置に対して垂直ベクトル
-			mixedTrjAftrCp = v.GetNormalized();
+			trajectory = v.GetNormalized();
 		}
-		return mixedTrjAftrCp;
+		return trajectory;
 	}
 	/// <summary>
 	/// Returns end when no compensated line lies before it, and end itself is never tested.
 	/// </summary>
-	private static LinkedListNode<HardNcLine> NextTransientTrajectorNode(LinkedListNode<HardNcLine> src, LinkedListNode<HardNcLine> end, HardNcEnv env)
+	private static LinkedListNode<HardNcLine> NextTransientTrajectoryNode(LinkedListNode<HardNcLine> src, LinkedListNode<HardNcLine> end, HardNcEnv env)
 	{
 		var n = src.Next;
 		while (n != end && !EnableRadComp(n, env)) n = n.Next;
@@ -203,22 +203,22 @@ public class RadiusCompensationBuf
 	/// plane, previous (10,0,5) compensated to (10,2,5) gives an offset of (0,2,0), so this line's
 	/// (10,0,0) becomes (10,2,0).
 	/// </summary>
-	private static void CalcBufCenter(LinkedListNode<HardNcLine> lineNodeMayBeRadCompensatedProgramPos, HardNcEnv env, NcNoteCache ncLineCache, IProgress<IMessage>? mixedProgress)
+	private static void CarryPrevOffset(LinkedListNode<HardNcLine> node, HardNcEnv env, NcNoteCache ncLineCache, IProgress<IMessage>? mixedProgress)
 	{
-		var lineNodeMayBeRadCompensatedPrev = lineNodeMayBeRadCompensatedProgramPos.Previous.Value;
-		var currPosOnProgramCoordinate = lineNodeMayBeRadCompensatedPrev.ProgramPos;
-		var prevCompensatedPos = lineNodeMayBeRadCompensatedPrev.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? currPosOnProgramCoordinate;
-		var compensatedPosOnProgramCoordinate = lineNodeMayBeRadCompensatedProgramPos.Value.ProgramPos + RemoveDof(prevCompensatedPos - currPosOnProgramCoordinate, GetMaxDof(lineNodeMayBeRadCompensatedProgramPos.Value));
-		lineNodeMayBeRadCompensatedProgramPos.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = compensatedPosOnProgramCoordinate;
+		var prevLine = node.Previous.Value;
+		var prevProgramPos = prevLine.ProgramPos;
+		var prevCompensatedPos = prevLine.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? prevProgramPos;
+		var compensatedPosOnProgramCoordinate = node.Value.ProgramPos + RemoveDof(prevCompensatedPos - prevProgramPos, GetMaxDof(node.Value));
+		node.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = compensatedPosOnProgramCoordinate;
 
-		lineNodeMayBeRadCompensatedProgramPos.Value.McXyzabc = lineNodeMayBeRadCompensatedProgramPos.Value.GetMcByProgramPos(compensatedPosOnProgramCoordinate, env, ncLineCache, mixedProgress, out var _);
+		node.Value.McXyzabc = node.Value.GetMcByProgramPos(compensatedPosOnProgramCoordinate, env, ncLineCache, mixedProgress, out var _);
 	}
 
 	/// <summary>
 	/// Only emits warnings and never changes positions. It is skipped without a message sink or in
 	/// polar mode, and arcs need CenterProgramPos set first.
 	/// </summary>
-	private static void OptimalModeValidateConnectionMove(LinkedListNode<HardNcLine> node, vec3d_t currProgramPos, vec3d_t entryProgramPos, vec3d_t exitProgramPos, double radius, int numDir, IProgress<IMessage>? messageContainer)
+	private static void OptimalModeValidateConnectionMove(LinkedListNode<HardNcLine> node, vec3d_t currProgramPos, vec3d_t entryProgramPos, vec3d_t exitProgramPos, double radius, int dNumber, IProgress<IMessage>? messageContainer)
 	{
 		if (messageContainer is null) return;
 		var curr = node.Value;
@@ -232,15 +232,13 @@ public class RadiusCompensationBuf
 
 		if (NcFlagUtil.IsOnArcCommand(curr.NcFlagBitArray))
 		{
-			var prevCurremnt = entryProgramPos;
-			var currCurrent = exitProgramPos;
 			var center = curr.RadiusCompensationBuf.CenterProgramPos ?? throw new InvalidOperationException(StringTable.DecodedString249());
-			ok = RadiusCompInterference.TryDescribeArc(prevCurremnt, currCurrent, center, maxDof, absRadius, numDir, out msg, out data);
+			ok = RadiusCompInterference.TryDescribeArc(entryProgramPos, exitProgramPos, center, maxDof, absRadius, dNumber, out msg, out data);
 		}
 		else
 		{
 			var prevCompensatedPos = node.Previous?.Value.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? currProgramPos;
-			ok = RadiusCompInterference.TryDescribeLinear(entryProgramPos - currProgramPos, exitProgramPos - prevCompensatedPos, maxDof, absRadius, numDir, out msg, out data);
+			ok = RadiusCompInterference.TryDescribeLinear(entryProgramPos - currProgramPos, exitProgramPos - prevCompensatedPos, maxDof, absRadius, dNumber, out msg, out data);
 		}
 
 		if (ok)
@@ -260,36 +258,36 @@ public class RadiusCompensationBuf
 	{
 		if (!IsRadiusCompensationEnd(srcNode)) return false;
 
-		var forShortEndStrict = srcNode;
+		var endNode = srcNode;
 
-		var forShortBeginStrict = srcNode.Previous;
-		while (forShortBeginStrict is not null && !IsRadiusCompensationStart(forShortBeginStrict)) forShortBeginStrict = forShortBeginStrict.Previous;
+		var startNode = srcNode.Previous;
+		while (startNode is not null && !IsRadiusCompensationStart(startNode)) startNode = startNode.Previous;
 		// The radius multiplies the offset directions directly, so its sign picks the side. The
 		// overcut check uses its absolute value.
-		var radius = forShortBeginStrict.Value.GetCompensationRadius(ncEnv.CncBrand, ncEnv.MillingToolOffsetTable, mixedProgress);
+		var radius = startNode.Value.GetCompensationRadius(ncEnv.CncBrand, ncEnv.MillingToolOffsetTable, mixedProgress);
 
-		var prevC = forShortBeginStrict.Value.Group07_D;
-		vec3d_t? z;
-		// z holds the last placed direction. Null means no segment is placed yet, so the next
-		// compensated line is treated as the block's first.
-		z = null;
-		var currNode = forShortBeginStrict;
-		while (currNode != forShortEndStrict)
+		var dNumber = startNode.Value.Group07_D;
+		vec3d_t? lastDirection;
+		// lastDirection holds the last placed direction. Null means no segment is placed yet, so the
+		// next compensated line is treated as the block's first.
+		lastDirection = null;
+		var currNode = startNode;
+		while (currNode != endNode)
 		{
 			vec3d_t prevProgramPos = currNode.Previous?.Value.ProgramPos ?? currNode.Value.ProgramPos;
 			vec3d_t currProgramPos = currNode.Value.ProgramPos;
 			// Lines without in-plane motion only inherit the offset, and only once a segment has
 			// been placed.
-			if (!EnableRadComp(currNode, ncEnv)) //0
+			if (!EnableRadComp(currNode, ncEnv))
 			{
 				//径補正対象座標が存在しない場合、前座標即ち前コーナ位置を一つ前の本当のコーナ位置（始点終点の内部の場合は補正位置）で上書きし、この位置から前座標の補正後座標を再計算する。
-				if (z is not null) CalcBufCenter(currNode, ncEnv, ncLineCache, mixedProgress);
+				if (lastDirection is not null) CarryPrevOffset(currNode, ncEnv, ncLineCache, mixedProgress);
 
 				currNode = currNode.Next;
 			}
 			else//径補正対象座標
 			{
-				var nextTranNode = NextTransientTrajectorNode(currNode, forShortEndStrict, ncEnv);
+				var nextMotionNode = NextTransientTrajectoryNode(currNode, endNode, ncEnv);
 
 				if (NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray))
 				{
@@ -298,86 +296,83 @@ public class RadiusCompensationBuf
 					currNode.Value.RadiusCompensationBuf!.CenterProgramPos = currNode.Value.ArcNcArg.GetCenterOrCenterOnBeginPlane(prevProgramPos, currNode.Value.RadiusCompensationBuf?.CompensatedPosOnProgramCoordinate ?? prevProgramPos, currNode.Value.ProgramOrthogonalPlaneNormal, currNode.Value.NcFlagBitArray[(int)NcGroup01.G03]);
 				}
 
-				var isCurrentSegmentLast = z is null;
-				// xd is this line's direction and prevTrjOn6 the next compensated line's; crossing
-				// each with the axis gives its offset normal.
+				var isFirstSegment = lastDirection is null;
+				// currDirection is this line's direction and nextDirection the next compensated
+				// line's; crossing each with the axis gives its offset normal.
 				var maxDof = GetMaxDof(currNode.Value);
 				//径補正設計偏移は、前座標のための偏移と次座標のための偏移を分けて作成する。
-				//区間が変わるごとに垂線ベクトルzは変化する。
-				var xd = CalcTransientTrajectory(prevProgramPos, z, currNode, ncEnv);
-				z = xd;
-				var prevTrjOn7 = Cross(maxDof, xd);
+				//区間が変わるごとに方向ベクトルlastDirectionは変化する。
+				var currDirection = CalcTransientTrajectory(prevProgramPos, lastDirection, currNode, ncEnv);
+				lastDirection = currDirection;
+				var currOffsetNormal = Cross(maxDof, currDirection);
 
-				var prevTrjOn6 = CalcNextTransientTrajectory(currProgramPos, z, nextTranNode, ncEnv);
-				z = prevTrjOn6;
-				var currTrjOn6 = Cross(maxDof, prevTrjOn6);
+				var nextDirection = CalcNextTransientTrajectory(currProgramPos, lastDirection, nextMotionNode, ncEnv);
+				lastDirection = nextDirection;
+				var nextOffsetNormal = Cross(maxDof, nextDirection);
 
 
 				//allocate and set optiml mode buffer
-				if (isCurrentSegmentLast)
+				if (isFirstSegment)
 				{
 					//start
-					var currCurrent = currNode.Value.ProgramPos;
 					// The first line prefers the next line's normal so the entry point lies on
 					// that segment's offset. With no direction at all, the block stays in its
 					// start state.
-					var s = currTrjOn6 ?? prevTrjOn7;
-					if (s is null)
+					var offsetNormal = nextOffsetNormal ?? currOffsetNormal;
+					if (offsetNormal is null)
 					{
-						z = null;
+						lastDirection = null;
 						currNode = currNode.Next;
 						continue;
 					}
-					currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = currCurrent + s.Value * radius;
+					currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = currProgramPos + offsetNormal.Value * radius;
 					currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(currNode.Value.RadiusCompensationBuf.CompensatedPosOnProgramCoordinate, ncEnv, ncLineCache, mixedProgress, out var _);
 				}
 				else
 				{
-					if (xd is null || prevTrjOn6 is null || prevTrjOn7 is null || currTrjOn6 is null) throw new InvalidOperationException($"計算した次区間開始偏移と前区間終了偏移がない{currNode.Value.IndexedFileLine}{StringTable.DecodedString178()}");
+					if (currDirection is null || nextDirection is null || currOffsetNormal is null || nextOffsetNormal is null) throw new InvalidOperationException($"計算した次区間開始偏移と前区間終了偏移がない{currNode.Value.IndexedFileLine}{StringTable.DecodedString178()}");
 
 					// Non-parallel directions put the corner at the intersection of both offset
 					// paths, while parallel ones just offset along the current normal.
-					if (xd.Value.GetCross(prevTrjOn6.Value).LengthSquare > 1e-6)
+					if (currDirection.Value.GetCross(nextDirection.Value).LengthSquare > 1e-6)
 					{
-						var currCProgramPos7 = currProgramPos + prevTrjOn7.Value * radius;
-						var currTrjOcrs6Bgn = currProgramPos + currTrjOn6.Value * radius;
+						var currOffsetEnd = currProgramPos + currOffsetNormal.Value * radius;
+						var nextOffsetBegin = currProgramPos + nextOffsetNormal.Value * radius;
 						// The intersection uses a ray forward from this line's offset end and a
 						// ray backward from the next line's offset start.
-						var mixedTcnclAsSegPt = GeomUtil.GetRayIntersection(currCProgramPos7, xd.Value, currTrjOcrs6Bgn, -prevTrjOn6.Value);
+						var cornerPos = GeomUtil.GetRayIntersection(currOffsetEnd, currDirection.Value, nextOffsetBegin, -nextDirection.Value);
 
-						OptimalModeValidateConnectionMove(currNode, prevProgramPos, currProgramPos, NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray) ? currCProgramPos7 : mixedTcnclAsSegPt, radius, prevC, mixedProgress);
+						OptimalModeValidateConnectionMove(currNode, prevProgramPos, currProgramPos, NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray) ? currOffsetEnd : cornerPos, radius, dNumber, mixedProgress);
 
 						if (NcFlagUtil.IsOnArcCommand(currNode.Value.NcFlagBitArray))
 						{
-							var p = currCProgramPos7;
 							// An arc's offset end is kept apart because the corner point may lie
 							// beyond it.
-							currNode.Value.RadiusCompensationBuf!.TransientEndProgramPos = p;
-							currNode.Value.RadiusCompensationBuf!.TransientEndMc = currNode.Value.GetMcByProgramPos(p, ncEnv, ncLineCache, mixedProgress, out var _);
+							currNode.Value.RadiusCompensationBuf!.TransientEndProgramPos = currOffsetEnd;
+							currNode.Value.RadiusCompensationBuf!.TransientEndMc = currNode.Value.GetMcByProgramPos(currOffsetEnd, ncEnv, ncLineCache, mixedProgress, out var _);
 						}
 
-						var pos = mixedTcnclAsSegPt;
-						currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = pos;
-						currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(pos, ncEnv, ncLineCache, mixedProgress, out var _);
+						currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = cornerPos;
+						currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(cornerPos, ncEnv, ncLineCache, mixedProgress, out var _);
 
 						// A following compensated arc starts from its own offset start, not from
 						// the corner.
-						if (NcFlagUtil.IsOnArcCommand(nextTranNode.Value.NcFlagBitArray) && NcFlagUtil.IsRadiusCompensationEnabled(nextTranNode.Value.NcFlagBitArray))
+						if (NcFlagUtil.IsOnArcCommand(nextMotionNode.Value.NcFlagBitArray) && NcFlagUtil.IsRadiusCompensationEnabled(nextMotionNode.Value.NcFlagBitArray))
 						{
 							// Lines between have no in-plane motion, but may move Z.
-							var pos1 = nextTranNode.Previous.Value.ProgramPos + currTrjOn6.Value * radius;
-							nextTranNode.Value.RadiusCompensationBuf!.TransientBeginProgramPos = pos1;
-							nextTranNode.Value.RadiusCompensationBuf!.TransientBeginMc = nextTranNode.Value.GetMcByProgramPos(pos1, ncEnv, ncLineCache, mixedProgress, out var _);
+							var transientBegin = nextMotionNode.Previous.Value.ProgramPos + nextOffsetNormal.Value * radius;
+							nextMotionNode.Value.RadiusCompensationBuf!.TransientBeginProgramPos = transientBegin;
+							nextMotionNode.Value.RadiusCompensationBuf!.TransientBeginMc = nextMotionNode.Value.GetMcByProgramPos(transientBegin, ncEnv, ncLineCache, mixedProgress, out var _);
 						}
 					}
 					else
 					{
-						var currTcnclAsSegProgramPos = currProgramPos + prevTrjOn7.Value * radius;
+						var offsetPos = currProgramPos + currOffsetNormal.Value * radius;
 
-						OptimalModeValidateConnectionMove(currNode, prevProgramPos, currProgramPos, currTcnclAsSegProgramPos, radius, prevC, mixedProgress);
+						OptimalModeValidateConnectionMove(currNode, prevProgramPos, currProgramPos, offsetPos, radius, dNumber, mixedProgress);
 
-						currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = currTcnclAsSegProgramPos;
-						currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(currTcnclAsSegProgramPos, ncEnv, ncLineCache, mixedProgress, out var _);
+						currNode.Value.RadiusCompensationBuf!.CompensatedPosOnProgramCoordinate = offsetPos;
+						currNode.Value.McXyzabc = currNode.Value.GetMcByProgramPos(offsetPos, ncEnv, ncLineCache, mixedProgress, out var _);
 					}
 				}
 				currNode = currNode.Next;
@@ -385,7 +380,7 @@ public class RadiusCompensationBuf
 		}
 		// The end line first copies the last compensated machine position, then is re-resolved
 		// from the XYZ words parsed from its own text.
-		CalcEndPosition(forShortEndStrict, ncEnv, ncLineCache, mixedProgress);
+		CalcEndPosition(endNode, ncEnv, ncLineCache, mixedProgress);
 
 		return true;
 	}
@@ -395,8 +390,8 @@ public class RadiusCompensationBuf
 	{
 		end.Value.McXyzabc = new(end.Previous.Value.McXyzabc);
 		end.Value.UpdateProgramXyzFromMc(env, ncLineCache, mixedProgress);
-		var g = HardNcUtil.GrabComment(end.Value.IndexedFileLine.Line, env.CncBrand, out var _);
-		var xyz = HardNcUtil.GrabDoubleXYZ(ref g, env.EnableIntegerShrinkOnPositionCommand);
+		var lineText = HardNcUtil.GrabComment(end.Value.IndexedFileLine.Line, env.CncBrand, out var _);
+		var xyz = HardNcUtil.GrabDoubleXYZ(ref lineText, env.EnableIntegerShrinkOnPositionCommand);
 		(end.Value.McXyz, end.Value.ProgramXyz) = end.Value.ResolveProgramAndMc(env, xyz, end.Value.McAbc_rad, ncLineCache, mixedProgress);
 	}
 }
