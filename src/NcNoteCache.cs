@@ -59,17 +59,17 @@ public class NcNoteCache {
 		/// </summary>
 		public string Text {
 		get {
-			List<string> bText = new List<string>();
+			List<string> parts = new List<string>();
 			if (UnExpectedFlags.Count > 0) {
-				bText.Add(StringTable.DecodedString225() + string.Join(StringTable.DecodedString226(), UnExpectedFlags) + StringTable.DecodedString178());
+				parts.Add(StringTable.DecodedString225() + string.Join(StringTable.DecodedString226(), UnExpectedFlags) + StringTable.DecodedString178());
 			}
 			if (UnSupportedFlags.Count > 0) {
-				bText.Add(StringTable.DecodedString227() + string.Join(StringTable.DecodedString226(), UnSupportedFlags) + StringTable.DecodedString178());
+				parts.Add(StringTable.DecodedString227() + string.Join(StringTable.DecodedString226(), UnSupportedFlags) + StringTable.DecodedString178());
 			}
 			if (UnknownFlags.Count > 0) {
-				bText.Add(StringTable.DecodedString228() + string.Join(StringTable.DecodedString226(), UnknownFlags) + StringTable.DecodedString178());
+				parts.Add(StringTable.DecodedString228() + string.Join(StringTable.DecodedString226(), UnknownFlags) + StringTable.DecodedString178());
 			}
-			return string.Join(StringTable.DecodedString229(), bText);
+			return string.Join(StringTable.DecodedString229(), parts);
 		}
 	}
 }

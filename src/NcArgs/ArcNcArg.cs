@@ -40,12 +40,12 @@ public class ArcNcArg
 			{
 				var n = plane.MaxAbsDir;
 				// Z 揃え
-				var p1p = new vec3d_t(endXyz); p1p[n] = beginXyz.At(n);
+				var endOnBeginPlane = new vec3d_t(endXyz); endOnBeginPlane[n] = beginXyz.At(n);
 
 				// The end's dominant-axis value is replaced by begin's, so helical rise stays out
 				// of the chord.
-				var mid = (beginXyz + p1p) / 2;
-				var chord = p1p - beginXyz;
+				var mid = (beginXyz + endOnBeginPlane) / 2;
+				var chord = endOnBeginPlane - beginXyz;
 
 				double r2 = R * R;
 				var half = chord / 2;
@@ -55,12 +55,12 @@ public class ArcNcArg
 				double d = d2 > 0 ? Math.Sqrt(d2) : 0;
 
 				var dir = plane * (isCcw ? 1 : -1);
-				var n2 = dir.GetCross(chord);
+				var chordNormal = dir.GetCross(chord);
 				// A negative R moves the center to the other side of the chord.
-				var toCenter = n2.GetNormalized() * d * ((R >= 0) ? 1 : -1);
+				var toCenter = chordNormal.GetNormalized() * d * ((R >= 0) ? 1 : -1);
 
 				return mid + toCenter;
-			};
+			}
 
 
 			return calcCenterR(beginXyz, endXyz, programOrthogonalPlaneNormal, isCcw, R);
@@ -85,11 +85,11 @@ public class ArcNcArg
 				}
 				else
 				{
-					var e = ijk.GetEachNanToZero();
+					var offset = ijk.GetEachNanToZero();
 
 					var n = plane.MaxAbsDir;
-					e[n] = 0.0;
-					return beginXyz + e;
+					offset[n] = 0.0;
+					return beginXyz + offset;
 				}
 			}
 
