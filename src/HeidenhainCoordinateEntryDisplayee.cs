@@ -60,25 +60,25 @@ namespace Hi.Numerical
             // The offset uses both the preset and the shift even when a show flag hides that part
             // of the caption.
             var posOffset = NcFlagUtil.GetHeidenhainCoordinateOffset(HeidenhainCycleDef247Q339, HeidenhainCycleDef7Arg, ncEnv);
-            string coord = null, t = null;
+            string presetCaption = null, shiftCaption = null;
             if (HeidenhainCycleDef247Q339 != 0 && ShowHeidenhainDatumPreset)
             {
-                coord = $"{Ctx.Cfg.DatumPreset}{HeidenhainCycleDef247Q339}";
+                presetCaption = $"{Ctx.Cfg.DatumPreset}{HeidenhainCycleDef247Q339}";
             }
             if (HeidenhainCycleDef7Arg != null && ShowHeidenhainDatumShift)
             {
-                t = Ctx.Cfg.DatumShift + (HeidenhainCycleDef7Arg?.ToString() ?? Ctx.Cfg.DatumShiftF);
+                shiftCaption = Ctx.Cfg.DatumShift + (HeidenhainCycleDef7Arg?.ToString() ?? Ctx.Cfg.DatumShiftF);
             }
             // Nulls are dropped so one hidden or unset part leaves no dangling separator; both
             // hidden gives an empty caption.
-            var s = string.Join(Ctx.Cfg.ItemSeperator, (new[] { coord, t }).Where(x => (x != null)).ToArray());
+            var caption = string.Join(Ctx.Cfg.ItemSeperator, new[] { presetCaption, shiftCaption }.Where(x => x != null).ToArray());
 
             // Push and pop keep the translation local to this marker.
             bind.ModelMatStack.Push();
             // The offset is taken against the table buckle zero, matching the point used in
             // ExpandToBox3d.
             bind.ModelMatStack.Trans(posOffset - posOfTableBuckle);
-            Disp.Flag.CoordinateDrawing.Display(bind, s);
+            Disp.Flag.CoordinateDrawing.Display(bind, caption);
             bind.ModelMatStack.Pop();
         }
 
@@ -119,11 +119,10 @@ namespace Hi.Numerical
             var machChain = mEquip.GetMachiningChain();
             if (machChain == null) return null;
 
-            var tb = machChain.GetTableBuckle();
-            if (tb == null) return null;
+            var tableBuckle = machChain.GetTableBuckle();
+            if (tableBuckle == null) return null;
 
-            var anchor = tb.GetAnchor();
-            return anchor;
+            return tableBuckle.GetAnchor();
         }
     }
 }

@@ -37,13 +37,8 @@ namespace Hi.Numerical
             {
                 return;
             }
-            if (pos == null)
-            {
-                return;
-            }
-
             // The default caption applies only when IsoCoordinateId is null.
-            var s = IsoCoordinateId ?? Ctx.Cfg.IsoCoordinateIdDefaultCaption;
+            var caption = IsoCoordinateId ?? Ctx.Cfg.IsoCoordinateIdDefaultCaption;
 
             // Equipment maps the table entry to a position; with no equipment nothing is drawn.
             var posIso = MillingEquipmentFunc?.Invoke()?.GetIsoCoordinatePosition(pos);
@@ -54,7 +49,7 @@ namespace Hi.Numerical
 
             bind.ModelMatStack.Push();
             bind.ModelMatStack.Trans(posIso);
-            Disp.Flag.CoordinateDrawing.Display(bind, s);
+            Disp.Flag.CoordinateDrawing.Display(bind, caption);
             bind.ModelMatStack.Pop();
         }
 
@@ -94,8 +89,7 @@ namespace Hi.Numerical
             var machChain = mEquip.GetMachiningChain();
             if (machChain == null) return null;
 
-            var refCoord = machChain.GetAnchor();
-            return refCoord;
+            return machChain.GetAnchor();
         }
     }
 }
