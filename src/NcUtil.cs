@@ -29,12 +29,12 @@ namespace Hi.Numerical
         public static Regex LineEndCsScriptRegex => lineEndCsScriptRegex;
         public const string RelNcFileTemplateReplacingKeyword = "[NcFile]";       // Template changing text
         public const string NcNameTemplateReplacingKeyword = "[NcName]";
-        static string RemoveScriptUnit(string c, Regex d)
+        static string RemoveScriptUnit(string text, Regex regex)
         {
-            string e = d.Match(c)?.Value;
-            if (e != null && !e.Equals(Helper.NcParseHelper.Instance.KeepText))
-                return c.Replace(e, Helper.NcParseHelper.Instance.KeepText);
-            return c;
+            string matched = regex.Match(text)?.Value;
+            if (matched != null && !matched.Equals(Helper.NcParseHelper.Instance.KeepText))
+                return text.Replace(matched, Helper.NcParseHelper.Instance.KeepText);
+            return text;
         }
         /// <summary>
         /// A line with no comment mark anywhere is returned untouched, without running any regex.
@@ -46,9 +46,9 @@ namespace Hi.Numerical
             if (ncLineText.IndexOf(Helper.NcParseHelper.Instance.CommentMark) == -1)
                 return ncLineText;
 
-            string b;
+            string result;
             HardNcComment ncComment;
-            b = GrabComment(ncLineText, cncBrand, out ncComment);
+            result = GrabComment(ncLineText, cncBrand, out ncComment);
             if (ncComment != null)
             {
                 if (ncComment.CommentMark == CommentMark.Quote)
@@ -60,19 +60,19 @@ namespace Hi.Numerical
                     // A quote comment that holds only whitespace once its markers are removed is
                     // dropped along with its quotes.
                     if ((content?.Trim()?.Count() ?? 0) == 0)
-                        return b;
+                        return result;
 
-                    return b + Helper.NcParseHelper.Instance.Quote + content + Helper.NcParseHelper.Instance.Quote;
+                    return result + Helper.NcParseHelper.Instance.Quote + content + Helper.NcParseHelper.Instance.Quote;
                 }
                 else
                 {
                     string text = ncComment.FullText;
                     text = RemoveScriptUnit(text, LineBeginCsScriptRegex);
                     text = RemoveScriptUnit(text, LineEndCsScriptRegex);
-                    return b + text;
+                    return result + text;
                 }
             }
-            return b;
+            return result;
         }
 
         /// <summary>
@@ -120,39 +120,39 @@ namespace Hi.Numerical
         static string TagPrefixPattern => Helper.NcParseHelper.Instance.GetSentence(AtSentenceMark);
 
         [System.Runtime.InteropServices.DllImport("core.dll", EntryPoint = "IsoNC_Proc")]
-        static extern int CheckFloatIntegerEquality(double p0, double p1);
+        static extern int IsoNcProc(double value, double factor);
 
         static readonly Regex quoteCommentRegex =
                     new Regex(Helper.NcParseHelper.Instance.Quote +
                         RegexGeneralUtil.ContentAnyPattern +
                         Helper.NcParseHelper.Instance.Quote);
         static Regex QuoteCommentRegex => quoteCommentRegex;
-        static string GrabQuoteComment(string c, out HardNcComment d)
+        static string GrabQuoteComment(string text, out HardNcComment comment)
         {
-            Match b = QuoteCommentRegex.Match(c);
-            if (b.Success)
+            Match match = QuoteCommentRegex.Match(text);
+            if (match.Success)
             {
-                string value = b.Value;
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
+                string value = match.Value;
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
                 // The first and last characters, which are the quote marks, are cut off to leave
                 // the comment body.
-                d = new HardNcComment(
+                comment = new HardNcComment(
                     value.Substring(1, value.Count() - 2),
                     CommentMark.Quote);
-                return c;
+                return text;
             }
             else
             {
-                d = null;
-                return c;
+                comment = null;
+                return text;
             }
         }
         public static string GrabHeadPercentComment(string ncLineText, out HardNcComment ncComment)
         {
-            string text = Helper.NcParseHelper.Instance.Percent +
+            string pattern = Helper.NcParseHelper.Instance.Percent +
                             RegexGeneralUtil.ContentUnreservedLetterOrDigitPattern;
 
-            if (Regex.Match(ncLineText, text) is Match match &&
+            if (Regex.Match(ncLineText, pattern) is Match match &&
                  match.Success)
             {
                 ncLineText = ncLineText.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
@@ -166,47 +166,47 @@ namespace Hi.Numerical
                 return ncLineText;
             }
         }
-        static string GrabMarkedComment(string c, CommentMark d, string e, out HardNcComment f)
+        static string GrabMarkedComment(string text, CommentMark commentMark, string markText, out HardNcComment comment)
         {
-            string k = Helper.NcParseHelper.Instance.GetPatternOfLetterOrDigital();
-            string text = Regex.Escape(e) + k;
+            string contentPattern = Helper.NcParseHelper.Instance.GetPatternOfLetterOrDigital();
+            string pattern = Regex.Escape(markText) + contentPattern;
 
-            if (Regex.Match(c, text
+            if (Regex.Match(text, pattern
                 ) is Match match &&
                 match.Success)
             {
-                c = c.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
                 // The mark itself, e.g. ";" or "//", is dropped from the stored content.
-                f = new HardNcComment(match.Value.Substring(e.Length), d);
-                return c;
+                comment = new HardNcComment(match.Value.Substring(markText.Length), commentMark);
+                return text;
             }
             else
             {
-                f = null;
-                return c;
+                comment = null;
+                return text;
             }
         }
-        static string GrabCommentByMark(string c, CommentMark d, out HardNcComment e)
+        static string GrabCommentByMark(string text, CommentMark commentMark, out HardNcComment comment)
         {
-            e = null;
-            switch (d)
+            comment = null;
+            switch (commentMark)
             {
                 case CommentMark.Quote:
-                    c = GrabQuoteComment(c, out e);
+                    text = GrabQuoteComment(text, out comment);
                     break;
                 case CommentMark.Semicolon:
-                    c = GrabMarkedComment(c, d, Helper.NcParseHelper.Instance.CommentMark, out e);
+                    text = GrabMarkedComment(text, commentMark, Helper.NcParseHelper.Instance.CommentMark, out comment);
                     break;
                 case CommentMark.DoubleSlash:
-                    c = GrabMarkedComment(c, d, Helper.NcParseHelper.Instance.DoubleSlash, out e);
+                    text = GrabMarkedComment(text, commentMark, Helper.NcParseHelper.Instance.DoubleSlash, out comment);
                     break;
                 case CommentMark.HeadPercent:
-                    c = GrabHeadPercentComment(c, out e);
+                    text = GrabHeadPercentComment(text, out comment);
                     break;
                 default:
                     throw new NotImplementedException(Hi.Base.Lan.NotImplemented);
             }
-            return c;
+            return text;
         }
         /// <summary>
         /// Only one comment is taken per line. For each brand, the first kind that matches wins:
@@ -255,12 +255,12 @@ namespace Hi.Numerical
         {
             return SoftNcUtil.GrabFlag(ref text, tag);
         }
-        internal static bool GrabKeyFlag(ref string c, string d)
+        internal static bool GrabKeyFlag(ref string text, string tag)
         {
-            Match b = Regex.Match(c, Helper.NcParseHelper.Instance.GetPatternOfKey() + d);
-            if (b.Success)
+            Match match = Regex.Match(text, Helper.NcParseHelper.Instance.GetPatternOfKey() + tag);
+            if (match.Success)
             {
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
                 return true;
             }
             else
@@ -268,34 +268,34 @@ namespace Hi.Numerical
         }
         /// <summary>
         /// Returns the text before the double quote, which is the tag part, and sends the quoted
-        /// text out through d. Both come from splitting the matched text on the double quote.
+        /// text out through value. Both come from splitting the matched text on the double quote.
         /// </summary>
-        internal static string GrabQuotedText(ref string c, out string d)
+        internal static string GrabQuotedText(ref string text, out string value)
         {
-            Match b = Regex.Match(c, TagPrefixPattern + Helper.NcParseHelper.Instance.GetPatternOfDoubleQuote());
-            if (b.Success)
+            Match match = Regex.Match(text, TagPrefixPattern + Helper.NcParseHelper.Instance.GetPatternOfDoubleQuote());
+            if (match.Success)
             {
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
-                string[] f = b.Value.Split(Helper.NcParseHelper.Instance.DoubleQuote, StringSplitOptions.TrimEntries);
-                d = f[1];
-                return f[0];
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                string[] parts = match.Value.Split(Helper.NcParseHelper.Instance.DoubleQuote, StringSplitOptions.TrimEntries);
+                value = parts[1];
+                return parts[0];
             }
             else
             {
-                d = null;
+                value = null;
                 return null;
             }
         }
         /// <summary>
         /// Returns -1 when the tag is absent, so -1 cannot be told apart from a real value of -1.
         /// </summary>
-        internal static int GrabInt(ref string c, string d)
+        internal static int GrabInt(ref string text, string tag)
         {
-            Match b = Regex.Match(c, TagPrefixPattern + d + Helper.NcParseHelper.Instance.GetPatternOfInteger());
-            if (b.Success)
+            Match match = Regex.Match(text, TagPrefixPattern + tag + Helper.NcParseHelper.Instance.GetPatternOfInteger());
+            if (match.Success)
             {
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
-                return CheckFloatIntegerEquality(double.Parse(b.Value.Replace(d, Helper.NcParseHelper.Instance.KeepText).Trim()), 1);
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                return IsoNcProc(double.Parse(match.Value.Replace(tag, Helper.NcParseHelper.Instance.KeepText).Trim()), 1);
             }
             else
                 return -1;
@@ -304,52 +304,53 @@ namespace Hi.Numerical
         /// The value is parsed before the text is removed, so a parse failure leaves the line
         /// unchanged. Returns NaN when the tag is absent.
         /// </summary>
-        internal static double GrabDouble(ref string c, string d)
+        internal static double GrabDouble(ref string text, string tag)
         {
-            Match b = Regex.Match(c, TagPrefixPattern + d + Helper.NcParseHelper.Instance.GetPatternOfDouble());
-            if (b.Success)
+            Match match = Regex.Match(text, TagPrefixPattern + tag + Helper.NcParseHelper.Instance.GetPatternOfDouble());
+            if (match.Success)
             {
-                double t = double.Parse(b.Value.Replace(d, Helper.NcParseHelper.Instance.KeepText).Trim());
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
-                return t;
+                double value = double.Parse(match.Value.Replace(tag, Helper.NcParseHelper.Instance.KeepText).Trim());
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                return value;
             }
             return double.NaN;
         }
-        internal static int GrabIntegerBy1(ref string c, string d)
+        internal static int GrabIntegerBy1(ref string text, string tag)
         {
-            Match b = Regex.Match(c, TagPrefixPattern + d + Helper.NcParseHelper.Instance.GetPatternOfInteger1());
-            if (b.Success)
+            Match match = Regex.Match(text, TagPrefixPattern + tag + Helper.NcParseHelper.Instance.GetPatternOfInteger1());
+            if (match.Success)
             {
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
-                return CheckFloatIntegerEquality(double.Parse(b.Value.Replace(d, Helper.NcParseHelper.Instance.KeepText)), 1);
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                return IsoNcProc(double.Parse(match.Value.Replace(tag, Helper.NcParseHelper.Instance.KeepText)), 1);
             }
             return -1;
         }
-        internal static int GrabIntegerBy1000(ref string c, string d)
+        internal static int GrabIntegerBy1000(ref string text, string tag)
         {
-            Match b = Regex.Match(c, TagPrefixPattern + d + Helper.NcParseHelper.Instance.GetPatternOfDouble());
-            if (b.Success)
+            Match match = Regex.Match(text, TagPrefixPattern + tag + Helper.NcParseHelper.Instance.GetPatternOfDouble());
+            if (match.Success)
             {
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
-                return CheckFloatIntegerEquality(double.Parse(b.Value.Replace(d, Helper.NcParseHelper.Instance.KeepText)), 1000);
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                return IsoNcProc(double.Parse(match.Value.Replace(tag, Helper.NcParseHelper.Instance.KeepText)), 1000);
             }
             return -1;
         }
         /// <summary>
-        /// A value is returned scaled only when e is set and it has no decimal point. For example,
-        /// "X1500" becomes 1.5, while "X1500." stays 1500. NaN means the tag is absent.
+        /// A value is returned scaled only when enableIntegerShrink is set and it has no decimal
+        /// point. For example, "X1500" becomes 1.5, while "X1500." stays 1500. NaN means the tag is
+        /// absent.
         /// </summary>
-        internal static double GrabShrinkableDouble(ref string c, string d, bool e)
+        internal static double GrabShrinkableDouble(ref string text, string tag, bool enableIntegerShrink)
         {
-            Match b = Regex.Match(c, TagPrefixPattern + d + Helper.NcParseHelper.Instance.GetPatternOfShrinkableDouble());
-            if (b.Success)
+            Match match = Regex.Match(text, TagPrefixPattern + tag + Helper.NcParseHelper.Instance.GetPatternOfShrinkableDouble());
+            if (match.Success)
             {
-                double t = double.Parse(b.Value.Replace(d, Helper.NcParseHelper.Instance.KeepText));
-                if (e && b.Value.IndexOf('.') == -1)
-                    t *= 0.001;
+                double value = double.Parse(match.Value.Replace(tag, Helper.NcParseHelper.Instance.KeepText));
+                if (enableIntegerShrink && match.Value.IndexOf('.') == -1)
+                    value *= 0.001;
 
-                c = c.Replace(b.Value, Helper.NcParseHelper.Instance.KeepText);
-                return t;
+                text = text.Replace(match.Value, Helper.NcParseHelper.Instance.KeepText);
+                return value;
             }
             return double.NaN;
         }
@@ -361,22 +362,22 @@ namespace Hi.Numerical
             => new Vec3d(GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.A, enableIntegerShrink),
                                    GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.B, enableIntegerShrink),
                                    GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.C, enableIntegerShrink));
-        internal static Vec3d GrabDoubleIJK(ref string c, bool d)
+        internal static Vec3d GrabDoubleIJK(ref string text, bool enableIntegerShrink)
         {
-            return new Vec3d(GrabShrinkableDouble(ref c, Helper.NcParseHelper.Instance.I, d),
-                             GrabShrinkableDouble(ref c, Helper.NcParseHelper.Instance.J, d),
-                             GrabShrinkableDouble(ref c, Helper.NcParseHelper.Instance.K, d));
+            return new Vec3d(GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.I, enableIntegerShrink),
+                             GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.J, enableIntegerShrink),
+                             GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.K, enableIntegerShrink));
         }
         /// <summary>
         /// The A, B and C values are read in degrees and converted to radians. A missing axis stays
         /// NaN through the conversion.
         /// </summary>
-        internal static Abc GrabRadABC(ref string c, bool d)
+        internal static Abc GrabRadABC(ref string text, bool enableIntegerShrink)
         {
             return new Abc(
-                        MathUtil.ToRad(GrabShrinkableDouble(ref c, Helper.NcParseHelper.Instance.A, d)),
-                        MathUtil.ToRad(GrabShrinkableDouble(ref c, Helper.NcParseHelper.Instance.B, d)),
-                        MathUtil.ToRad(GrabShrinkableDouble(ref c, Helper.NcParseHelper.Instance.C, d)));
+                        MathUtil.ToRad(GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.A, enableIntegerShrink)),
+                        MathUtil.ToRad(GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.B, enableIntegerShrink)),
+                        MathUtil.ToRad(GrabShrinkableDouble(ref text, Helper.NcParseHelper.Instance.C, enableIntegerShrink)));
         }
         /// <summary>
         /// Sets, removes or inserts the number after a tag. NaN removes an existing tag and does
@@ -416,31 +417,31 @@ namespace Hi.Numerical
         /// Inserts a new tag so that tags keep the order X Y Z I J K A B C, then feed rate, then
         /// tool. A tag outside this list is appended at the end.
         /// </summary>
-        static void InsertTagNumberForSorting(ref string c, string d, string e)
+        static void InsertTagNumberForSorting(ref string text, string tag, string valueString)
         {
-            List<string> f = new List<string>{
+            List<string> tags = new List<string>{
                 Helper.NcParseHelper.Instance.X, Helper.NcParseHelper.Instance.Y, Helper.NcParseHelper.Instance.Z,
                 Helper.NcParseHelper.Instance.I, Helper.NcParseHelper.Instance.J, Helper.NcParseHelper.Instance.K,
                 Helper.NcParseHelper.Instance.A, Helper.NcParseHelper.Instance.B, Helper.NcParseHelper.Instance.C,
                 Helper.NcParseHelper.Instance.Frate, Helper.NcParseHelper.Instance.Tool};
-            int g = f.IndexOf(d);
-            if (g == -1)//找不到，说明是不规范的G/M代码。
+            int tagIndex = tags.IndexOf(tag);
+            if (tagIndex == -1)//找不到，说明是不规范的G/M代码。
             {
-                c += Helper.NcParseHelper.Instance.Space + d + e;
+                text += Helper.NcParseHelper.Instance.Space + tag + valueString;
                 return;
             }
             // X has no earlier tag, so it goes in front of the first later tag found. For example,
             // adding X5 to "Y1 Z2" gives "X5 Y1 Z2".
-            if (g == 0)// d，即X标签，最先
+            if (tagIndex == 0)// tag，即X标签，最先
             {
-                for (int h = 1; h < f.Count; h++)
+                for (int i = 1; i < tags.Count; i++)
                 {
-                    Match i = Regex.Match(c, TagPrefixPattern + f[h] + Helper.NcParseHelper.Instance.GetPatternOfShrinkableDouble());
-                    if (i.Success)
+                    Match match = Regex.Match(text, TagPrefixPattern + tags[i] + Helper.NcParseHelper.Instance.GetPatternOfShrinkableDouble());
+                    if (match.Success)
                     {
                         // string.Replace changes every occurrence of the matched text, not only
                         // the first one.
-                        c = c.Replace(i.Value, d + e + Helper.NcParseHelper.Instance.Space + i.Value);
+                        text = text.Replace(match.Value, tag + valueString + Helper.NcParseHelper.Instance.Space + match.Value);
                         return;
                     }
                 }
@@ -450,17 +451,17 @@ namespace Hi.Numerical
                 // Any other tag goes after the nearest earlier tag that is present. For example,
                 // adding Y3 to "X1 Z2" finds X first and gives "X1 Y3 Z2". If no earlier tag is
                 // present, the tag is appended.
-                for (int i = g - 1; i >= 0; i--)
+                for (int j = tagIndex - 1; j >= 0; j--)
                 {
-                    Match j = Regex.Match(c, TagPrefixPattern + f[i] + Helper.NcParseHelper.Instance.GetPatternOfShrinkableDouble());
-                    if (j.Success)
+                    Match match = Regex.Match(text, TagPrefixPattern + tags[j] + Helper.NcParseHelper.Instance.GetPatternOfShrinkableDouble());
+                    if (match.Success)
                     {
-                        c = c.Replace(j.Value, j.Value + Helper.NcParseHelper.Instance.Space + d + e);
+                        text = text.Replace(match.Value, match.Value + Helper.NcParseHelper.Instance.Space + tag + valueString);
                         return;
                     }
                 }
             }
-            c += Helper.NcParseHelper.Instance.Space + d + e;
+            text += Helper.NcParseHelper.Instance.Space + tag + valueString;
         }
 
         /// <summary>
@@ -476,7 +477,7 @@ namespace Hi.Numerical
         {
             T ncLine;
             ncLine = default;
-            int num = FileLineUtil.MixedIndex(fileLineIndex);
+            int targetIndex = FileLineUtil.MixedIndex(fileLineIndex);
             // The first call fills the empty buffer from the source. If the source is empty the
             // buffer stays empty and default is returned.
             if (buffer.Count == 0 && src.MoveNext())
@@ -486,14 +487,14 @@ namespace Hi.Numerical
             {
                 // With one item buffered and the target beyond it, the next item is pulled in. If
                 // the source is exhausted, that single item is the floor.
-                if (num > FileLineUtil.MixedIndex(buffer[0]))
+                if (targetIndex > FileLineUtil.MixedIndex(buffer[0]))
                 {
                     if (src.MoveNext())
                         buffer.Add(src.Current);
                     else
                         ncLine = buffer[0];
                 }
-                else if (num >= FileLineUtil.MixedIndex(buffer[0]))
+                else if (targetIndex >= FileLineUtil.MixedIndex(buffer[0]))
                     ncLine = buffer[0];
             }
 
@@ -501,7 +502,7 @@ namespace Hi.Numerical
             {
                 // Slides the two-item window until the target falls before its second item. When
                 // the source runs out, the last item left is the floor.
-                while (num > FileLineUtil.MixedIndex(buffer[1]))
+                while (targetIndex > FileLineUtil.MixedIndex(buffer[1]))
                 {
                     buffer.RemoveAt(0);
                     if (src.MoveNext())
@@ -512,7 +513,7 @@ namespace Hi.Numerical
 
                 // An exact hit on the second item makes that item the floor, and it becomes the
                 // only item in the buffer.
-                if (num == FileLineUtil.MixedIndex(buffer[1]))
+                if (targetIndex == FileLineUtil.MixedIndex(buffer[1]))
                 {
                     buffer.RemoveAt(0);
                     ncLine = buffer[0];
