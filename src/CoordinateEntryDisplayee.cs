@@ -53,9 +53,8 @@ namespace Hi.Numerical {
 			var ncEnv = NcEnv;
 			if(ncEnv == null) return;
 
-			System.Func<IMachiningEquipment> del3;
-			var o3 = (del3 = MillingEquipmentSource) == null ? null : del3();
-			Vec3d mcXyz = (o3 == null) ? null : MachiningEquipmentUtil.GetMcXyz_AttacherAtTableBuckleZero(o3);
+			var equipment = MillingEquipmentSource?.Invoke();
+			Vec3d mcXyz = (equipment == null) ? null : MachiningEquipmentUtil.GetMcXyz_AttacherAtTableBuckleZero(equipment);
 			if(mcXyz == null) return;
 
 			Vec3d offsetXyz;
@@ -70,7 +69,7 @@ namespace Hi.Numerical {
 				var cycle247 = (HeidenhainCycleDef247Q339 == 0 || RenderingFlags[(int)CoordinateEntryRenderingFlag.HeidenhainDatumPreset] == false) ? null : ("D" + HeidenhainCycleDef247Q339);
 				var cycle7 = (HeidenhainCycleDef7Arg == null || RenderingFlags[(int)CoordinateEntryRenderingFlag.HeidenhainDatumShift] == false) ? null : ("#" + (HeidenhainCycleDef7Arg?.ToString() ?? "null"));
 				displayString = string.Join(" || ",
-						new string[] { cycle247, cycle7 }.Where((var) => var != null)
+						new string[] { cycle247, cycle7 }.Where(part => part != null)
 						);
 
 			} else {
@@ -93,9 +92,8 @@ namespace Hi.Numerical {
 		}
 
 		public void ExpandToBox3d(Box3d dst) {
-			System.Func<IMachiningEquipment> del2;
-			var o2 = (del2 = MillingEquipmentSource) == null ? null : del2();
-			Vec3d mcXyz = (o2 == null) ? null : MachiningEquipmentUtil.GetMcXyz_AttacherAtTableBuckleZero(o2);
+			var equipment = MillingEquipmentSource?.Invoke();
+			Vec3d mcXyz = (equipment == null) ? null : MachiningEquipmentUtil.GetMcXyz_AttacherAtTableBuckleZero(equipment);
 			if(mcXyz == null) return;
 
 			var ncEnv = NcEnv;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.Xml.Linq;
 using Hi.Common.XmlUtils;
 using Hi.Geom;
@@ -21,10 +20,10 @@ namespace Hi.Numerical
             XName = da.dr.by();
             Regs.Add(
                 da.dr.x(),
-                (b, c, d, e) => new IsoCoordinateTable(b));
+                (element, baseDirectory, relFile, args) => new IsoCoordinateTable(element));
             Regs.Add(
                 XName,
-                (b, c, d, e) => new IsoCoordinateTable(b));
+                (element, baseDirectory, relFile, args) => new IsoCoordinateTable(element));
         }
 
         public IsoCoordinateTable()
@@ -53,12 +52,12 @@ namespace Hi.Numerical
             // Entries load over an empty table, so only the offsets present in the element exist
             // afterwards; a missing attribute or a non-integer key makes loading throw, and a
             // repeated key keeps the last point.
-            foreach (var i in src.Elements(da.dr.v()))
+            foreach (var element in src.Elements(da.dr.v()))
             {
-                var r = int.Parse(
-                    i.Attribute(da.dr.bZ()).Value);
-                var c = new Vec3d(i.Attribute(da.dr.bz()).Value);
-                this[r] = c;
+                var key = int.Parse(
+                    element.Attribute(da.dr.bZ()).Value);
+                var point = new Vec3d(element.Attribute(da.dr.bz()).Value);
+                this[key] = point;
             }
         }
 
@@ -67,23 +66,23 @@ namespace Hi.Numerical
             string relFile,
             bool exhibitionOnly)
         {
-            var ans = new XElement(XName);
-            ans.Add(new XComment(
+            var result = new XElement(XName);
+            result.Add(new XComment(
                 da.dr.CA()));
             // Each entry is written as one child element holding its integer key and the point's
             // text form, which the XML constructor reads back.
-            foreach (var p in this)
+            foreach (var pair in this)
             {
-                ans.Add(new XElement(
+                result.Add(new XElement(
                     da.dr.v(),
                     new XAttribute(
                         da.dr.bZ(),
-                        p.Key),
+                        pair.Key),
                     new XAttribute(
                         da.dr.bz(),
-                        p.Value.ToString())));
+                        pair.Value.ToString())));
             }
-            return ans;
+            return result;
         }
 
         public string GetCoordinateString(int coordinateKey)
@@ -93,19 +92,11 @@ namespace Hi.Numerical
             // print as 59.1, using the format passed below.
             if (coordinateKey <= 59000)
             {
-                var a = new DefaultInterpolatedStringHandler(1, 1);
-                a.AppendLiteral(da.dr.bp());
-                a.AppendFormatted(coordinateKey / 1000);
-                return a.ToStringAndClear();
+                return da.dr.bp() + coordinateKey / 1000;
             }
             else
             {
-                var a = new DefaultInterpolatedStringHandler(1, 1);
-                a.AppendLiteral(da.dr.bp());
-                a.AppendFormatted(
-                    ((double)coordinateKey) / 1000,
-                    da.dr.Ca());
-                return a.ToStringAndClear();
+                return da.dr.bp() + (coordinateKey / 1000d).ToString(da.dr.Ca());
             }
         }
     }

@@ -519,22 +519,21 @@ public class NcEnv : IMakeXmlSource {
 		}
 
 		bool checkResult = true;
-		var mcXyzabc = mcXyzabc_mm_rad;
 		for ( int dir = 0; dir < 3; dir++ ) {
-			if ( mcXyzabc.Point.At( dir ) < StrokeLimitXyz_mm.Min.At( dir ) ||
-				mcXyzabc.Point.At( dir ) > StrokeLimitXyz_mm.Max.At( dir ) ) {
+			if ( mcXyzabc_mm_rad.Point.At( dir ) < StrokeLimitXyz_mm.Min.At( dir ) ||
+				mcXyzabc_mm_rad.Point.At( dir ) > StrokeLimitXyz_mm.Max.At( dir ) ) {
 				checkResult = false;
-				messageKit.AddError( $"{( char ) ( 'X' + dir )} {mcXyzabc.Point.At( dir ):0.#} {StrokeLimitXyz_mm.Min.At( dir ):0.#} {StrokeLimitXyz_mm.Max.At( dir ):0.#} " );
+				messageKit.AddError( $"{( char ) ( 'X' + dir )} {mcXyzabc_mm_rad.Point.At( dir ):0.#} {StrokeLimitXyz_mm.Min.At( dir ):0.#} {StrokeLimitXyz_mm.Max.At( dir ):0.#} " );
 			}
 		}
 
 		// Rotary axes are checked only when the rotary part is present.
-		if ( mcXyzabc.Normal != null ) {
+		if ( mcXyzabc_mm_rad.Normal != null ) {
 			for ( int dir = 0; dir < 3; dir++ ) {
-				if ( mcXyzabc.Normal.At( dir ) < StrokeLimitAbc_rad.Min.At( dir ) ||
-					mcXyzabc.Normal.At( dir ) > StrokeLimitAbc_rad.Max.At( dir ) ) {
+				if ( mcXyzabc_mm_rad.Normal.At( dir ) < StrokeLimitAbc_rad.Min.At( dir ) ||
+					mcXyzabc_mm_rad.Normal.At( dir ) > StrokeLimitAbc_rad.Max.At( dir ) ) {
 					checkResult = false;
-					messageKit.AddError( $"{( char ) ( 'A' + dir )} {mcXyzabc.Normal.At( dir ).ToDeg():0.#} {StrokeLimitAbc_rad.Min.At( dir ).ToDeg():0.#} {StrokeLimitAbc_rad.Max.At( dir ).ToDeg():0.#} " );
+					messageKit.AddError( $"{( char ) ( 'A' + dir )} {mcXyzabc_mm_rad.Normal.At( dir ).ToDeg():0.#} {StrokeLimitAbc_rad.Min.At( dir ).ToDeg():0.#} {StrokeLimitAbc_rad.Max.At( dir ).ToDeg():0.#} " );
 				}
 			}
 		}
