@@ -13,7 +13,7 @@ using Xunit;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Job 12: NcProc.GetActs turns each line of a program, with the line before it, into timed acts.
+/// NcProc.GetActs turns each line of a program, with the line before it, into timed acts.
 /// The test environment rapids at 100 mm/s and its home is the machine origin.
 /// </summary>
 public class ActsTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Job 11: the arc centre from R or IJK, with a line's arc words and plane as NcProc passes them.
+/// The arc centre from R or IJK, with a line's arc words and plane as NcProc passes them.
 /// </summary>
 public class ArcCenterTests
 {

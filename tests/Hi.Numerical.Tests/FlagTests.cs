@@ -8,7 +8,7 @@ using Xunit;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Jobs 5 (modal flag state), 6 (absolute and incremental positions) and 7 (working plane).
+/// Modal flag state, absolute and incremental positions, and the working plane.
 /// </summary>
 public class FlagTests
 {

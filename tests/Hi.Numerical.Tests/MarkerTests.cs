@@ -103,7 +103,7 @@ public class MarkerTests
 		marker.Display(bind);
 		marker.ExpandToBox3d(box);
 
-		// Offset (-9,2,-97) as the first commit's example, less the buckle zero (5,5,5).
+		// Offset (-9,2,-97) as in GetHeidenhainCoordinateOffset's example, less the buckle zero (5,5,5).
 		var at = new vec3d_t(-14, -3, -102);
 		Assert.Equal(("D3 || #" + marker.HeidenhainCycleDef7Arg, at), Assert.Single(bind.Drawn));
 		Assert.Equal(at, box.Box.Value.Min);

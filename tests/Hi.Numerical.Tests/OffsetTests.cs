@@ -10,7 +10,7 @@ using Xunit;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Jobs 8 (compensation amounts) and 9 (work offsets), through HardNcLine where the library joins them.
+/// Compensation amounts and work offsets, through HardNcLine where the library joins them.
 /// </summary>
 public class OffsetTests
 {

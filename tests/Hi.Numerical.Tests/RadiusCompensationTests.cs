@@ -11,7 +11,7 @@ using static Hi.Numerical.Tests.ActsTests;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Job 13: RadiusCompensationBuf.ResolveRadiusCompensation, run on the G40 line that ends a G41
+/// RadiusCompensationBuf.ResolveRadiusCompensation, run on the G40 line that ends a G41
 /// block, places every compensated end point. Plane G17, tool D1 of radius 5 (G41: tool on the
 /// left of the path).
 /// </summary>

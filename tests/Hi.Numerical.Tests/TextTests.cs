@@ -8,7 +8,7 @@ using Xunit;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Jobs 14 (text helpers of HardNcUtil), 15 (comment text) and 16 (note summary).
+/// The text helpers of HardNcUtil, the comment text and the note summary.
 /// </summary>
 public class TextTests
 {

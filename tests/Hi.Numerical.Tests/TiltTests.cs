@@ -8,7 +8,7 @@ using Xunit;
 namespace Hi.Numerical.Tests;
 
 /// <summary>
-/// Job 10: the tilted-plane matrix NcFlagUtil.GetTiltMat4d picks from a line's flags.
+/// The tilted-plane matrix NcFlagUtil.GetTiltMat4d picks from a line's flags.
 /// </summary>
 public class TiltTests
 {
